@@ -1,0 +1,24 @@
+using Callator.Huiwu.Commands;
+using Callator.Huiwu.Controls;
+using Callator.Huiwu.Core.Dtos.Design;
+using Callator.Huiwu.ViewModels.Dialogs;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Callator.Huiwu.Views.Dialogs
+{
+    /// <summary>
+    /// CardGroupDialog.xaml 的交互逻辑
+    /// </summary>
+    public partial class CardGroupDialog : KDialog
+    {
+        public CardGroupDialog(CardDesignDto dto)
+        {
+            InitializeComponent();
+            // The design is handed to the view model, which the dialog reaches only through
+            // InitModel.
+            var _model = new VCardGroup(dto);
+            this.InitModel(_model);
+        }
+    }
+}
