@@ -1,12 +1,3 @@
-using Callator.Huiwu.Commands;
-using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core.Helper;
-using Callator.Huiwu.Core.Models.Entities;
-using Callator.Huiwu.Views;
-using Callator.Huiwu.Views.Dialogs;
-using Callator.Huiwu.Controls.MsgDialog;
-using KeyMap = Callator.Huiwu.Core.Modals.KeyMap;
-
 namespace Callator.Huiwu.ViewModels
 {
     /// <summary>

@@ -1,6 +1,7 @@
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.Dtos;
+using Callator.Huiwu.Core.Helper;
 
 namespace Callator.Huiwu.ViewModels
 {
@@ -33,7 +34,7 @@ namespace Callator.Huiwu.ViewModels
         public VAddActivity()
         {
             // Starts with an empty DTO so the form bindings have an object to write into.
-            ActivityDto = new ActivityDto();
+            ActivityDto = new ActivityDto { Begin_Date = System.DateTime.Today, End_Date = System.DateTime.Today };
 
             SubmitNewAddActivity = new RelayCommand(SubmitNewAddActivityForm);
         }
@@ -41,6 +42,12 @@ namespace Callator.Huiwu.ViewModels
         private void SubmitNewAddActivityForm()
         {
             var obj = this.ActivityDto;
+            var result = NewRestHelper.Instance.AddMeeting(obj);
+            if (result.Status != 1)
+            {
+                KMessageBox.Alert(result.Message, null, AlterIcon.Failed);
+                return;
+            }
             // Closes the hosting dialog before the success alert is shown.
             KDialog.CloseDialog(false);
             KMessageBox.Alert("操作成功", null, AlterIcon.Success);

@@ -4,6 +4,7 @@ using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.Messaging;
+using SystemCommands = Callator.Huiwu.Commands.SystemCommands;
 
 namespace Callator.Huiwu.ViewModels
 {

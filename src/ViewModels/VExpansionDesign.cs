@@ -1,4 +1,3 @@
-using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;
@@ -10,7 +9,6 @@ using Callator.Huiwu.Views;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Input;
 
 namespace Callator.Huiwu.ViewModels
@@ -91,9 +89,9 @@ namespace Callator.Huiwu.ViewModels
                 var controls = CurrentPage.Controls;
                 int fontSize = 20;
                 var text = word;
-                // Any word containing a digit becomes a generic text label. "1", "2" and "3" pick
-                // sizes 56, 40 and 24, and other digit words keep 20.
-                if (Regex.IsMatch(word, @"\d"))
+                // The size buttons "1", "2" and "3" add a generic text label at sizes 56, 40 and
+                // 24; every other word is a field placeholder such as "{备注2}" and keeps 20.
+                if (word is "1" or "2" or "3")
                 {
                     text = "文本标签";
                     switch (word)

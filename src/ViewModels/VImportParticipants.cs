@@ -4,9 +4,7 @@ using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Core.Models.Entities;
-using Callator.Huiwu.Views;
 using Callator.Huiwu.Views.Pages;
-using KeyMap = Callator.Huiwu.Core.Modals.KeyMap;
 
 namespace Callator.Huiwu.ViewModels
 {

@@ -246,16 +246,19 @@ namespace Callator.Huiwu.ViewModels
                         {
                             Process.Start("https://download.microsoft.com/download/F/3/5/F3500770-8A08-488E-94B6-17A1E1DD526F/vcredist_x86.exe");
                             System.Windows.Application.Current.Shutdown();
+                            return;
                         }
                         else
                         {
                             GoBackCommand.Execute(null);
+                            return;
                         }
                     }
                     else
                     {
                         KMessageBox.Alert("人脸签到初始化失败，详询请致电：400-0000-000", null, AlterIcon.Alarm);
                         GoBackCommand.Execute(null);
+                        return;
                     }
                     
                 }

@@ -1,13 +1,9 @@
-using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Enums;
 using Callator.Huiwu.Core.Helper;
-using Callator.Huiwu.Views;
 using Callator.Huiwu.Views.Dialogs;
 using Callator.Huiwu.Views.Pages;
 using System;
@@ -134,7 +130,7 @@ namespace Callator.Huiwu.ViewModels
                 if (selectedSignState != value)
                 {
                     selectedSignState = value;
-                    OnPropertyChanged(() => SelectCardState);
+                    OnPropertyChanged(() => SelectedSignState);
                     ShowDataAsync();
                 }
             }
@@ -182,7 +178,7 @@ namespace Callator.Huiwu.ViewModels
                 if (selectCardState != value)
                 {
                     selectCardState = value;
-                    OnPropertyChanged(() => SelectedSignState);
+                    OnPropertyChanged(() => SelectCardState);
                     ShowDataAsync();
                 }
             }
@@ -259,6 +255,7 @@ namespace Callator.Huiwu.ViewModels
                     pageHelper.PageIndex = 1;
                     pageHelper.BtnFirst.IsEnabled = pageHelper.BtnPrev.IsEnabled = false;
                 }
+                _pindex = 1;
                 ShowDataAsync();
             });
 
@@ -266,6 +263,7 @@ namespace Callator.Huiwu.ViewModels
             {
                 if (Element is Participants p)
                     p.PageHelper.PageIndex = 1;
+                _pindex = 1;
                 new AdvancedSearchDialog().Show(null, true);
             });
 
@@ -369,7 +367,7 @@ namespace Callator.Huiwu.ViewModels
             }
             else
             {
-                new ExceptionDialog(res.Code.ToString()).Show(owner: null, modal: false);
+                new ExceptionDialog(res.Code.ToString()).Show(owner: null, isModel: false);
             }
         }
 
@@ -474,7 +472,7 @@ namespace Callator.Huiwu.ViewModels
                         if (item.NameEn.ToLower() == "user_name" || item.NameEn.ToLower() == "phone" || item.Type == FiledTypeEnum.Image)
                             continue;
 
-                        if (dto.Extends.ContainsKey(item.NameEn)) continue;
+                        if (dto.Extends.ContainsKey(item.NameEn.ToLower())) continue;
                         var value = "";
                         if (map.Keys.Contains(item.NameEn.ToLower()))
                             value = map[item.NameEn.ToLower()];

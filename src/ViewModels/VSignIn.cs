@@ -1,7 +1,7 @@
 using System;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
-using Callator.Huiwu.Common.GlobleEnums;
+using static Callator.Huiwu.Common.GlobleEnums;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.AppService;
 using Callator.Huiwu.Core.CardReader;
@@ -347,6 +347,8 @@ namespace Callator.Huiwu.ViewModels
                 SigninTask(dto, true);
                 ResetSearchCache();
             }, "signIn");
+            // After a guest is added (AddGuestDialog) the counters are refreshed.
+            MessengerInstance.Register(this, RefreshSignInGuestData, "apply");
         }
 
 
@@ -379,7 +381,7 @@ namespace Callator.Huiwu.ViewModels
             // A missing authority record counts the same as a disabled one.
             if (authMeeting?.Is_Enabled != true)
             {
-                SystemCommands.JumpPage(new NoAuthorityPage());
+                Commands.SystemCommands.JumpPage(new NoAuthorityPage());
                 return;
             }
             //签到开放时间
@@ -404,6 +406,7 @@ namespace Callator.Huiwu.ViewModels
             this.ResetSearchCache();
             this.RefreshSignInGuestData();
             _win.RadioButton1.Focus();
+            _win.KeyWord.Focus(); // card reads are taken only while the keyword box has focus
 
             _timer.Elapsed += this.Timer_RefreshTick;
 
@@ -733,7 +736,7 @@ namespace Callator.Huiwu.ViewModels
                 {
                     if (_searchlistDto.Message == "")
                         _searchlistDto.Message = "未检索到信息";
-                    new SignInResultDialog(SignResult.UnFound, "签到结果", _searchlistDto.Message, isAlert: false).Show(null, isModel: true);
+                    new SignInResultDialog(SignResult.UnFound, "签到结果", _searchlistDto.Message, istimer: false).Show(null, isModel: true);
                 });
                 this.Keyword = String.Empty;
             }
@@ -791,7 +794,7 @@ namespace Callator.Huiwu.ViewModels
                 }
                 else if (dto.Signer_Number > 0 && !IsReSign)
                 {
-                    KMessageBox.Confirm("该嘉宾已签到，无法重复签到！", "确认", "取消", e: Element as KWindow);
+                    KMessageBox.Confirm("该嘉宾已签到，无法重复签到！", "确认", "取消", owner: Element as KWindow);
                     this.Keyword = String.Empty;
                     return;
                 }

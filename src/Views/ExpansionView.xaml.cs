@@ -9,6 +9,7 @@ using Callator.Huiwu.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -89,6 +90,7 @@ namespace Callator.Huiwu.Views
             });           
 
             Messenger.Default.Register(this, Close, "close_expansion");
+            this.Closed += (sender, e) => Messenger.Default.Unregister(this);
         }
 
         private void RenderControls()
@@ -166,7 +168,8 @@ namespace Callator.Huiwu.Views
                                .Replace("{票种}", _userDto.Ticket_Id);
                     foreach (var ext in _userDto.Extends)
                     {
-                        text = text.Replace("{" + ext.Key + "}", ext.Value);
+                        // Keys are lower-cased titles, so the placeholder is matched ignoring case.
+                        text = Regex.Replace(text, Regex.Escape("{" + ext.Key + "}"), m => ext.Value ?? "", RegexOptions.IgnoreCase);
                     }
                 }
 

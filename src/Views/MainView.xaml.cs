@@ -32,6 +32,15 @@ namespace Callator.Huiwu.Views
             };
         }
         /// <summary>
+        /// Wired in XAML, so it runs before the constructor's Loaded handler: the sign point is
+        /// chosen before the first page loads.
+        /// </summary>
+        private void MainView_OnLoaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            this._model.LoadedCommand.Execute(null);
+        }
+
+        /// <summary>
         /// 消息
         /// </summary>
         public void ShowToast(ToastMessage dto)

@@ -2,7 +2,6 @@ using arcsoft;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Face.Views;
@@ -11,16 +10,13 @@ using Callator.Huiwu.ViewModels.Dialogs;
 using Callator.Huiwu.Views.Dialogs;
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
 
 namespace Callator.Huiwu.Face.ViewModels
 {
@@ -422,7 +418,7 @@ namespace Callator.Huiwu.Face.ViewModels
         {
             if (_iscleaned)
             {
-                (sender as DispatcherTimer)?.Stop();
+                (sender as System.Timers.Timer)?.Stop();
                 return;
             }
             try
@@ -460,7 +456,7 @@ namespace Callator.Huiwu.Face.ViewModels
 
             // When the call fails, ret.Data is null and the confirm check below reports that no
             // valid face was found.
-            var ret = FaceApi.AFDHelper.DetectFace(bitmap, App.Face_APPID, App.Face_FDKKEY);
+            var ret = arcsoft.FaceApi.AFDHelper.DetectFace(bitmap, App.Face_APPID, App.Face_FDKKEY);
             if (ret.Code != 0 || ret.Data == null)
             {
                 App.Logger.Error("人脸签到，人脸检测时调用虹软接口失败！");
@@ -548,8 +544,8 @@ namespace Callator.Huiwu.Face.ViewModels
                     else
                     {
                         _size = (int)(photo.Width * 216d / 240);
-                        _offy = (int)(photo.Width * 12d / 240);
-                        _offx = (int)((photo.Height - photo.Width + _offy * 2) / 2);
+                        _offx = (int)(photo.Width * 12d / 240);
+                        _offy = (int)((photo.Height - photo.Width + _offx * 2) / 2);
                     }
                     _ratio = _size * 1.0 / 216;
                 }

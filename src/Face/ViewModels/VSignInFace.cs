@@ -1,16 +1,11 @@
-using Callator.AutoUpdate;
-using Callator.Huiwu.Face.HuiWu;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
-using Callator.Huiwu.Common.GlobleEnums;
+using static Callator.Huiwu.Common.GlobleEnums;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.AppService;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Enums;
 using Callator.Huiwu.Core.Helper;
-using Callator.Huiwu.Core.Models.Entities;
-using Callator.Huiwu.Models;
 using Callator.Huiwu.ViewModels;
 using Callator.Huiwu.ViewModels.Dialogs;
 using Callator.Huiwu.Views.Dialogs;
@@ -22,16 +17,12 @@ using System.Linq;
 using System.Media;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using System.Windows.Threading;
-using Callator.Huiwu.Common.Expansion;
-using System.Collections.Concurrent;
 
 namespace Callator.Huiwu.Face.ViewModels
 {
@@ -602,7 +593,10 @@ namespace Callator.Huiwu.Face.ViewModels
             // window the page navigates away and no detection runs.
             if (!IsManager)
             {
-                if (!CheckSigntime())
+                // The check may jump pages, so it runs on the UI thread.
+                var intime = true;
+                UiInvoke(() => intime = CheckSigntime());
+                if (!intime)
                 {
                     return;
                 }
@@ -646,7 +640,7 @@ namespace Callator.Huiwu.Face.ViewModels
                     result = false;
                     break;
                 case SignTimeStatus.未开始:
-                    Jump(new CommingPage(SignTimer));
+                    Jump(new CommingPage(SignTimer, true));
                     result = false;
                     break;
             }
@@ -847,8 +841,8 @@ namespace Callator.Huiwu.Face.ViewModels
                     else
                     {
                         _size = (int)(bitmaps.Width * 216.0 / 240);
-                        _offy = (int)(bitmaps.Width * 12.0 / 240);
-                        _offx = (int)(bitmaps.Height - bitmaps.Width + _offy * 2) / 2;
+                        _offx = (int)(bitmaps.Width * 12.0 / 240);
+                        _offy = (int)(bitmaps.Height - bitmaps.Width + _offx * 2) / 2;
                     }
                     _ratio = _size * 1.0 / 216;
                 }

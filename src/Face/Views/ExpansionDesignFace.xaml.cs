@@ -10,7 +10,6 @@ using System.Windows.Media.Imaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Dtos.Design;
 using Callator.Huiwu.Core.Helper;
@@ -18,7 +17,6 @@ using Callator.Huiwu.Core.Models.Entities;
 using Callator.Huiwu.Face.ViewModels;
 using Callator.Huiwu.Views.Dialogs;
 using Color = System.Windows.Media.Color;
-using Point = System.Windows.Point;
 
 namespace Callator.Huiwu.Face.Views
 {
@@ -344,7 +342,7 @@ namespace Callator.Huiwu.Face.Views
                 }
                 else
                 {
-                    designControl.ContextMenu = ControlImageMenu(dto, designControl);
+                    designControl.ContextMenu = ControlImageMenu(dto, designControl, canvas);
                 }
             }
             else if (dto.Type == 2)
@@ -607,7 +605,7 @@ namespace Callator.Huiwu.Face.Views
             return menu;
         }
 
-        private ContextMenu ControlImageMenu(NewExpansionControlDto dto, ContentControl designControl)
+        private ContextMenu ControlImageMenu(NewExpansionControlDto dto, ContentControl designControl, Canvas canvas)
         {
             var menu = new ContextMenu();
             menu.Items.Add(new MenuItem
@@ -616,8 +614,10 @@ namespace Callator.Huiwu.Face.Views
                 HorizontalContentAlignment = HorizontalAlignment.Left,
                 Command = new RelayCommand(() =>
                 {
-                    _model.CurrentPage.Controls.Remove(dto);
-                    _editCanvas.Children.Remove(designControl);
+                    // An image inside a group is removed from its group and the group's canvas.
+                    if (!_model.CurrentPage.Controls.Remove(dto))
+                        _model.CurrentPage.Controls.FirstOrDefault(m => m.Children.Contains(dto))?.Children.Remove(dto);
+                    (canvas ?? _editCanvas).Children.Remove(designControl);
                 }),
                 Foreground = new SolidColorBrush("#FFd9534f".CastTo<Color>()),
                 Icon = "\uE602"

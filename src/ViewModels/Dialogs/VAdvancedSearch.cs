@@ -1,4 +1,3 @@
-using GalaSoft.MvvmLight.Messaging;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -119,7 +118,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 TicketId = SelectedTicket?.Id?.ToString(),
             };
             if (Stime.HasValue)
-                dto.Stime = Convert.ToDateTime(Stime?.ToString("yyyy-MM-dd") + " 00:00:59");
+                dto.Stime = Convert.ToDateTime(Stime?.ToString("yyyy-MM-dd") + " 00:00:00");
             // Widened to 23:59:59 so the whole end day is included.
             if (Etime.HasValue)
                 dto.Etime = Convert.ToDateTime(Etime?.ToString("yyyy-MM-dd") + " 23:59:59");

@@ -1,11 +1,9 @@
-using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.CardReader;
 using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Helper;
-using Callator.Huiwu.Views.Controls;
 using Callator.Huiwu.Views.Dialogs;
 using System;
 using System.Collections.Generic;

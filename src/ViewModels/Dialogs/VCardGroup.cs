@@ -1,8 +1,6 @@
-using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Core.Dtos.Design;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Core.Models.Entities;
-using Callator.Huiwu.Core.Dtos;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -179,7 +177,10 @@ IsSelected = groups !=null?groups.Contains(item.Id.ToString()):false,IsEnabled= 
             }
         }
     }
+}
 
+namespace Callator.Huiwu.ViewModels
+{
     /// <summary>
     /// Row of the checkbox list; Save reads IsSelected, and IsEnabled false marks an item used by
     /// another design.

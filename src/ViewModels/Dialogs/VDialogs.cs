@@ -5,9 +5,8 @@ namespace Callator.Huiwu.ViewModels.Dialogs
     using Controls;
     using Core;
     using Core.Dtos;
+    using Core.Enums;
     using Core.Helper;
-    using Core.Interface;
-    using GalaSoft.MvvmLight.Messaging;
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
@@ -569,14 +568,14 @@ namespace Callator.Huiwu.ViewModels.Dialogs
         {
             // App.SignPoint is dereferenced here and below, so a sign point must already be chosen
             // before the dialog loads.
-            var pointid = this.App.SignPoint.Signer_Drop_Id;
+            var pointid = App.SignPoint.Signer_Drop_Id;
             // Role type 1 users, or anyone at a pre-registration point, request groups with a null
             // point id.
             if (App.CurrentUser.Role_Type == 1 || App.SignPoint.Signer_Type == PointTypeEnum.PreReg)
             {
                 pointid = null;
             }
-            var list = NewRestHelper.Instance.GetGroupList(this.App.MeetingId, pointid);
+            var list = NewRestHelper.Instance.GetGroupList(App.MeetingId, pointid);
             // Groups are shown ordered by Code.
             list = list.OrderBy(m => m.Code).ToList();
             this.GroupList = new ObservableCollection<MeetingGuestGroupDto>(list);
@@ -590,7 +589,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 {
                     pointid = App.SignPoint.Signer_Drop_Id;
                 }
-                var recentTicket = NewRestHelper.Instance.GetTicketList(this.App.MeetingId, pointid);
+                var recentTicket = NewRestHelper.Instance.GetTicketList(App.MeetingId, pointid);
                 this.TicketList = new ObservableCollection<MeetingTicketDto>(recentTicket);
             }
         }

@@ -7,11 +7,7 @@ using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Common;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.Enums;
-using arcsoft;
-using System.Drawing;
-using Callator.Huiwu.Common.Face;
 using System.Threading.Tasks;
 
 namespace Callator.Huiwu.ViewModels.Dialogs
@@ -90,14 +86,14 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 SignStateSelect.selectedIndex = 1;
                 // The setter keeps a count above 0 as it is, so a guest signed in 3 times still
                 // shows 3.
-                CurrentSelectSignState = new ComboboxItem() { id = "1", name = "已签到" };
+                CurrentSelectSignState = SignStateList[1];
             }
             else
             {
                 SignStateSelect.selectedIndex = 0;
                 // The setter forces the count to 0 here, so a negative count from the server also
                 // becomes 0.
-                CurrentSelectSignState = new ComboboxItem() { id = "0", name = "未签到" };
+                CurrentSelectSignState = SignStateList[0];
             }
             PrintState = new ComboboxDto();
             List<ComboboxItem> PrintStateList = new List<ComboboxItem>();
@@ -108,12 +104,12 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             if (EnrollData.print_state > 0)
             {
                 PrintState.selectedIndex = 1;
-                CurrentSelectPrintState = new ComboboxItem() { id = "1", name = "已打印" };
+                CurrentSelectPrintState = PrintStateList[1];
             }
             else
             {
                 PrintState.selectedIndex = 0;
-                CurrentSelectPrintState = new ComboboxItem() { id = "0", name = "未打印" };
+                CurrentSelectPrintState = PrintStateList[0];
             }
             //分组
             List<MeetingGuestGroupDto> groupDtoList = NewRestHelper.Instance.GetGroupList(App.MeetingId);
@@ -224,6 +220,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 // CurrentSelectGroup is not null here, because Update is enabled only while
                 // IsValidateOk requires a group.
                 EnrollData.group_id = CurrentSelectGroup.id;
+                EnrollData.print_state = CurrentSelectPrintState.id == "1" ? Math.Max(EnrollData.print_state, 1) : 0;
 
                 // Without ticket sales no ticket is ever selected, so the ticket id is sent as
                 // null.

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Controls.MsgDialog;
 using Callator.Huiwu.ViewModels.Dialogs;
 using Visibility = System.Windows.Visibility;
 
@@ -38,11 +37,11 @@ namespace Callator.Huiwu.Views.Dialogs
 
         /// <summary>
         /// Setting Handled cancels the typed text. Any composition with a character outside the
-        /// class [0-9|xX] never reaches the box.
+        /// class [0-9xX] never reaches the box.
         /// </summary>
         private void tb_PreviewTextInput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            Regex re = new Regex("[^0-9|x|X]+");
+            Regex re = new Regex("[^0-9xX]+");
             e.Handled = re.IsMatch(e.Text);
         }
 

@@ -1,6 +1,5 @@
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Entitys;
 using Callator.Huiwu.ViewModels;
 using System.Windows;
 using System.Windows.Controls;

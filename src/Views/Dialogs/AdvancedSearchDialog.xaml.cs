@@ -1,10 +1,8 @@
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.ViewModels;
 using Callator.Huiwu.ViewModels.Dialogs;
 using System.Windows.Controls;
 using System.Windows.Input;
-using System.Windows;
 
 namespace Callator.Huiwu.Views.Dialogs
 {
@@ -40,7 +38,7 @@ namespace Callator.Huiwu.Views.Dialogs
 
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key != Key.Back || e.Key != Key.Return)
+            if (e.Key != Key.Back && e.Key != Key.Return)
             {
                 e.Handled = true;
             }

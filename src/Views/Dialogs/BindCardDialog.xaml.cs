@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Core.Logging;
-using Callator.Huiwu.Core.Utils;
 using Callator.Huiwu.ViewModels.Dialogs;
 using Callator.Huiwu.Controls;
 
@@ -56,7 +55,7 @@ namespace Callator.Huiwu.Views.Dialogs
 
         private void OnKeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key != Key.Back || e.Key != Key.Return)
+            if (e.Key != Key.Back && e.Key != Key.Return)
             {
                 e.Handled = true;
             }

@@ -1,13 +1,6 @@
-using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
-using Callator.Huiwu.Core.Events;
-using Callator.Huiwu.Core.Logging;
-using Callator.Huiwu.Core.Times;
-using Callator.Huiwu.Core.Utils;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.ViewModels;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Controls;
 
 

@@ -2,8 +2,6 @@ using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.Dtos.Design;
 using Callator.Huiwu.ViewModels.Dialogs;
-using System.Windows;
-using System.Windows.Controls;
 
 namespace Callator.Huiwu.Views.Dialogs
 {

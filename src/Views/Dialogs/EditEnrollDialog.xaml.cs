@@ -40,7 +40,7 @@ namespace Callator.Huiwu.Views.Dialogs
         private void tb_PreviewTextInput(object sender, TextCompositionEventArgs e)
         {
             // Same check as above, with x and X also accepted as the first character.
-            Regex re = new Regex("^[^0-9|x|X]+");   //只能输入数值和x
+            Regex re = new Regex("^[^0-9xX]+");   //只能输入数值和x
             e.Handled = re.IsMatch(e.Text);
         }
         //显示提示窗体

@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.ViewModels;
-using Callator.Huiwu.Core.Times;
 
 namespace Callator.Huiwu.Views.Dialogs
 {

@@ -2,9 +2,6 @@ using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.ViewModels.Dialogs;
 using System.Collections.Generic;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Documents;
 
 namespace Callator.Huiwu.Views.Dialogs
 {

@@ -12,7 +12,6 @@ using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Dtos.Design;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.ViewModels;
-using static Callator.Huiwu.Common.GlobleEnums;
 using System.Windows.Media.Animation;
 using Color = System.Windows.Media.Color;
 

@@ -1,11 +1,8 @@
 using System.Windows.Controls;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core.Domains;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.ViewModels.Dialogs;
-using Callator.Huiwu.ViewModels.Managements;
-using Callator.Huiwu.Views.Managements;
 
 namespace Callator.Huiwu.Views.Dialogs
 {

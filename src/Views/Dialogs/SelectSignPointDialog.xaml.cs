@@ -12,7 +12,7 @@ namespace Callator.Huiwu.Views.Dialogs
     /// </summary>
     public partial class SelectSignPointDialog : KDialog
     {
-        public SelectSignPointDialog(List<SignPointDto> list, Action action)
+        public SelectSignPointDialog(List<SignPointDto> list, Action action = null)
         {
             InitializeComponent();
             // The shortcut hint is hidden. The action is handed to the view model along with the

@@ -1,7 +1,5 @@
 using System.Windows;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Controls.Chart;
-using Callator.Huiwu.Core.Messaging;
 
 namespace Callator.Huiwu.Views.Dialogs
 {
@@ -16,12 +14,11 @@ namespace Callator.Huiwu.Views.Dialogs
         }
         
         /// <summary>
-        /// Closes the dialog by sending "close" through the messenger instead of calling a close
-        /// method on the dialog.
+        /// Closes the dialog.
         /// </summary>
         private void SubmitClict(object sender, RoutedEventArgs e)
         {
-            Messenger.Default.Notify<KDialog,TestDialog>("close");
+            CloseDialog();
         }
     }
 }

@@ -68,7 +68,7 @@ namespace Callator.Huiwu.Views.Pages
             _model.BackgroundImageCommand = new RelayCommand(() =>
             {
                 // The selected ratio index is passed so the dialog matches the current aspect.
-                if (new ExpansionImagesDialog(ScreenRatio.SelectedIndex, _model.CurrentPage).Show(strict: true) == true)
+                if (new ExpansionImagesDialog(ScreenRatio.SelectedIndex, _model.CurrentPage).Show(isModel: true) == true)
                     SetBackground();
             });
 
@@ -151,7 +151,7 @@ namespace Callator.Huiwu.Views.Pages
         private void InitFiled()
         {
             AddFiledButtn(new FieldsRequest { Title = "会议标题" });
-            foreach (var fie in Common.App.FieldList)
+            foreach (var fie in App.FieldList)
             {
                 // Checkbox fields get no placeholder button.
                 if (fie.Type == FiledTypeEnum.CheckBox)
@@ -160,7 +160,7 @@ namespace Callator.Huiwu.Views.Pages
             }
             AddFiledButtn(new FieldsRequest { Title = "头像" });
             AddFiledButtn(new FieldsRequest { Title = "组别" });
-            if (Common.App.AttachItems.Is_SaleTicket)
+            if (App.AttachItems.Is_SaleTicket)
             {
                 AddFiledButtn(new FieldsRequest { Title = "票种" });
             }
@@ -194,7 +194,7 @@ namespace Callator.Huiwu.Views.Pages
             {
                 // This raises ClickEvent on the toggle button so Escape runs the same handler as
                 // clicking it, which ends editing on the expansion screen.
-                MouseButtonEventArgs m = new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left);
+                var m = new RoutedEventArgs();
                 m.RoutedEvent = ButtonBase.ClickEvent;
                 EditInExpansionBtn.RaiseEvent(m);
             }

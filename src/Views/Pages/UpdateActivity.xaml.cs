@@ -1,11 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Callator.Huiwu.Components;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Entitys;
 using Callator.Huiwu.ViewModels;
 using System.Windows.Threading;
-using Callator.AutoUpdate;
 
 
 

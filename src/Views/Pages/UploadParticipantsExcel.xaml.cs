@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Core.Messaging;
@@ -49,6 +48,8 @@ namespace Callator.Huiwu.Views.Pages
             // The label is reset before the dialogs, so a cancelled pick shows the prompt again.
             excelFilePath.Text = "请上传Excel文件";
             excelFilePath.Foreground = new SolidColorBrush((Color)(ColorConverter.ConvertFromString("#3F51B5")));
+            // Cleared so a previous successful check does not stand while a new file is processed.
+            _model.isCheckOk = false;
             if (path == null)
             {
                 return;
@@ -61,8 +62,6 @@ namespace Callator.Huiwu.Views.Pages
             {
                 return;
             }
-            // Cleared so a previous successful check does not stand while a new file is processed.
-            _model.isCheckOk = false;
             KProcess.Start(CheckExcel, "开始读取文件...");
         }
 

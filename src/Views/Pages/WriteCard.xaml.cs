@@ -74,7 +74,7 @@ namespace Callator.Huiwu.Views.Pages
 
         private void OnKeyDown2(object sender, KeyEventArgs e)
         {
-            if (e.Key != Key.Back || e.Key != Key.Return)
+            if (e.Key != Key.Back && e.Key != Key.Return)
             {
                 e.Handled = true;
             }
