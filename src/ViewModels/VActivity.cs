@@ -68,6 +68,7 @@ namespace Callator.Huiwu.ViewModels
             App.IsAutoSign = false;
             App.IsAutoPrint = false;
             App.IsReSign = false;
+            App.SignPoint = null;
             //进入签到系统页面
             EnterSignCommand = new RelayCommand<object[]>(dto =>
             {

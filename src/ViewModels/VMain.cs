@@ -276,6 +276,8 @@ namespace Callator.Huiwu.ViewModels
             {
                 var dialog = new SelectSignPointDialog(list);
                 dialog.Show((Element as KWindow), true);
+                // Closed without choosing a point: no sign-in page can work, so go back.
+                if (App.SignPoint == null) GoBackCommand.Execute(null);
             }
             else
             {

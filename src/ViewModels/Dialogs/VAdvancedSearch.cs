@@ -70,7 +70,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             // Inserted after sorting so it stays first; its null Id yields a null GroupId in
             // Search.
             GroupDtoList.Insert(0, new MeetingGuestGroupDto() { Name = "请选择", Id = null });
-            SelectedGroup = new MeetingGuestGroupDto() { Name = "请选择", Id = null };
+            SelectedGroup = GroupDtoList[0];
             // Without ticket sales SelectedTicket stays null and Search sends a null TicketId.
             if (App.AttachItems.Is_SaleTicket)
             {

@@ -85,6 +85,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             ItemList = new List<ComboboxItem>() { new ComboboxItem() { id = "1", name = "组别" } };
             if(App.AttachItems.Is_SaleTicket)
                 ItemList.Add(new ComboboxItem() {id = "2",name = "票种"});
+            SelectItem = ItemList[0];
             SaveCommand = new RelayCommand(() =>
             {
                 ErrorVisible = Visibility.Hidden;
