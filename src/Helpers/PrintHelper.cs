@@ -5,9 +5,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Dtos.Design;
-using QRCoder;
+using Callator.Huiwu.Controls;
 
 namespace Callator.Huiwu.Core.Helper
 {
@@ -75,7 +74,7 @@ namespace Callator.Huiwu.Core.Helper
                         {
                             Source = string.IsNullOrEmpty(qrText)
                                 ? new BitmapImage(new Uri("pack://application:,,," + dto.Text))
-                                : QrImage(qrText)
+                                : (ImageSource)new QrImageConverter().Convert(qrText, typeof(ImageSource), null, null)
                         };
                         break;
                     case 3:
@@ -103,13 +102,6 @@ namespace Callator.Huiwu.Core.Helper
             page.Arrange(new Rect(0, 0, page.Width, page.Height));
             page.UpdateLayout();
             return page;
-        }
-
-        private static BitmapImage QrImage(string text)
-        {
-            using (var generator = new QRCodeGenerator())
-            using (var data = generator.CreateQrCode(text, QRCodeGenerator.ECCLevel.Q))
-                return ImageHelper.BitmapImageFromBase64(Convert.ToBase64String(new PngByteQRCode(data).GetGraphic(10)));
         }
 
         /// <summary>

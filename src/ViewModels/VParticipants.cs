@@ -491,10 +491,12 @@ namespace Callator.Huiwu.ViewModels
                 // FieldList order.
                 int startIndex = 7;
 
-                var header = ((Participants)Element).UserList.Columns;
+                var header = (Element as Participants)?.UserList.Columns;
 
                 foreach (var item in App.FieldList)
                 {
+                    // Other hosts of this model (message pages) have no such grid.
+                    if (header == null) break;
                     if (item.NameEn.ToLower() == "user_name" || item.NameEn.ToLower() == "phone" || item.Type == FiledTypeEnum.Image)
                         continue;
                     // A column whose header already exists is skipped, so reloading never
@@ -507,7 +509,7 @@ namespace Callator.Huiwu.ViewModels
                         Binding = new Binding("Extends[" + item.NameEn.ToLower() + "]"),
                         CellStyle= (Style)Element.FindResource("TooltipCell1")
                     };
-                    ((Participants)Element).UserList.Columns.Insert(startIndex, col);
+                    header.Insert(startIndex, col);
                     startIndex++;
                 }
                 foreach (var item in list)

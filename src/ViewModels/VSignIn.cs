@@ -657,6 +657,7 @@ namespace Callator.Huiwu.ViewModels
             else//手动签到
                 ManualSearch();
             _win.KeyWord.IsEnabled = true;
+            _win.KeyWord.Focus(); // ready for the next card read
             ResetSearchCache();
         }
 

@@ -25,7 +25,7 @@ namespace Callator.Huiwu.Core.Helper
         /// <summary>服务器地址, 默认取配置 server_url</summary>
         public string BaseUrl
         {
-            get => _baseUrl ?? (_baseUrl = "http://127.0.0.1:5080/"); // TEMP until ConfigHelper lands: ConfigHelper.Read<string>("server_url")
+            get => _baseUrl ?? (_baseUrl = ConfigHelper.Read<string>("server_url"));
             set => _baseUrl = value;
         }
 

@@ -41,7 +41,6 @@ namespace Callator.Huiwu.Face.Views
             // The model gets AppendControl so that controls it adds are drawn on the active edit
             // canvas.
             _model = new VExpansionDesignFace(modeldto, AppendControl);
-            this.InitModel(_model);
 
             #region 绑定事件
 
@@ -72,6 +71,9 @@ namespace Callator.Huiwu.Face.Views
                 if (result == true)
                     SetBackground();
             });
+
+            // Bound only now: the two background commands above raise no change notice.
+            this.InitModel(_model);
 
             EditInExpansionBtn.Click += (s, e) =>
             {
@@ -170,7 +172,7 @@ namespace Callator.Huiwu.Face.Views
             {
                 // Escape on the extension window raises the same Click as the button, so leaving
                 // goes through the normal restore path.
-                var args = new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Left) { RoutedEvent = ButtonBase.ClickEvent };
+                var args = new RoutedEventArgs(ButtonBase.ClickEvent);
                 EditInExpansionBtn.RaiseEvent(args);
             }
         }

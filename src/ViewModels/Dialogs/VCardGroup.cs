@@ -184,7 +184,7 @@ namespace Callator.Huiwu.ViewModels
 {
     /// <summary>
     /// Row of the checkbox list; Save reads IsSelected, and IsEnabled false marks an item used by
-    /// another design.
+    /// another design. Also a label (Key) / value (Text) row of EnrollShowColsHelper's info lists.
     /// </summary>
     public class ListItemDto
     {

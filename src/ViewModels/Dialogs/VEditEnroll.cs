@@ -7,7 +7,6 @@ using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Common;
-using Callator.Huiwu.Core.Enums;
 using System.Threading.Tasks;
 
 namespace Callator.Huiwu.ViewModels.Dialogs

@@ -44,7 +44,6 @@ namespace Callator.Huiwu.Views.Pages
             // AppendControl and that draws into _editCanvas.
             _editCanvas = ScreenMap;
             _model = new ViewModels.VExpansionDesign(_dmodel, AppendControl);
-            this.InitModel(_model);
             //创建扩展屏
             _expansionView = new ExpansionView(_dmodel);
             _expansionView.KeyDown += _expansionView_KeyDown;
@@ -71,6 +70,9 @@ namespace Callator.Huiwu.Views.Pages
                 if (new ExpansionImagesDialog(ScreenRatio.SelectedIndex, _model.CurrentPage).Show(isModel: true) == true)
                     SetBackground();
             });
+
+            // Bound only now: the two background commands above raise no change notice.
+            this.InitModel(_model);
 
             //扩展屏中编辑
             EditInExpansionBtn.Click += (sender, e) =>

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
-using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Core.Messaging;
 using Callator.Huiwu.Core.Models;
