@@ -77,7 +77,9 @@ namespace Callator.Huiwu
         /// </summary>
         private void App_OnDispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            var ex = e.Exception is TargetInvocationException t && t.InnerException != null ? t.InnerException : e.Exception;
+            // A page loaded by URI wraps its constructor's exception in XamlParseException/TargetInvocationException.
+            var ex = e.Exception;
+            while ((ex is TargetInvocationException || ex is System.Windows.Markup.XamlParseException) && ex.InnerException != null) ex = ex.InnerException;
             Logger.Error(ex.Message, ex);
             if (ex is WebOutTimeException || ex is NetErrorException)
             {

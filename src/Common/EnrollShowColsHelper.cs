@@ -13,7 +13,7 @@ namespace Callator.Huiwu.Common
     public static class EnrollShowColsHelper
     {
         /// <summary>
-        /// Every property of the record, custom fields included (a nested object is flattened), keyed
+        /// Every property of the record, custom fields included (Extends, a nested object, is flattened), keyed
         /// by its lower-cased name; null becomes "".
         /// </summary>
         public static Dictionary<string, string> GetEnrollKeyValue(EnrollDetailDto dto)

@@ -27,6 +27,7 @@ namespace Callator.Huiwu.Common
             window.Width = screen.Bounds.Width / scale;
             window.Height = screen.Bounds.Height / scale;
             window.WindowState = WindowState.Maximized;
+            window.ShowActivated = false; // the staff keep typing in the main window
         }
     }
 }

@@ -44,6 +44,8 @@ namespace Callator.Huiwu.Controls
             ResizeMode = ResizeMode.NoResize;
             WindowStartupLocation = WindowStartupLocation.CenterOwner;
             Closed += (s, e) => OpenDialogs.Remove(this);
+            // "取消"请按 Esc (the short-key hint of the dialogs).
+            KeyDown += (s, e) => { if (e.Key == Key.Escape && !e.Handled) Close(); };
             // The short-key hint goes under the dialog's own content.
             Loaded += (s, e) =>
             {
@@ -67,7 +69,8 @@ namespace Callator.Huiwu.Controls
         /// <param name="isfocus">move focus to the first control when shown</param>
         public bool? Show(KWindow owner = null, bool isModel = true, bool isfocus = false)
         {
-            Window o = owner ?? Application.Current?.Windows.OfType<Window>().LastOrDefault(w => w != this && w.IsActive)
+            // Not a non-modal dialog (ExceptionDialog closes itself, and would take an owned dialog with it).
+            Window o = owner ?? Application.Current?.Windows.OfType<Window>().LastOrDefault(w => w != this && w.IsActive && !(w is KDialog d && !d._isModel))
                        ?? Application.Current?.MainWindow;
             if (o != null && o != this && o.IsVisible) Owner = o;
             else WindowStartupLocation = WindowStartupLocation.CenterScreen;

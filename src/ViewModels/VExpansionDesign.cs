@@ -14,8 +14,8 @@ using System.Windows.Input;
 namespace Callator.Huiwu.ViewModels
 {
     /// <summary>
-    /// Edits the secondary display layout. Pages are deserialized from the model's content, and the
-    /// same JSON serialization is compared against that content to detect unsaved changes.
+    /// Edits the secondary display layout. Pages are deserialized from the model's content, and their
+    /// JSON is compared against a snapshot to detect unsaved changes.
     /// </summary>
     public class VExpansionDesign : VBase
     {
@@ -38,6 +38,11 @@ namespace Callator.Huiwu.ViewModels
 
         readonly Meeting_Expansion_Screen _model;
 
+        /// <summary>
+        /// The pages' JSON as last loaded, laid out or saved; IsChange compares against it.
+        /// </summary>
+        private string _saved;
+
         #endregion
 
         #region 命令
@@ -59,9 +64,9 @@ namespace Callator.Huiwu.ViewModels
             {
                 if (_model == null) return false;
                 var json = JsonHelper.ToJson(Pages, false);
-                // Save writes the new JSON into the model's content, so after a save this reads
-                // false until the pages change again.
-                return json != _model.content;
+                // After a save, or a redraw that only re-fits unchanged pages, this reads false until
+                // the pages change again.
+                return json != _saved;
             }
         }
 
@@ -83,6 +88,7 @@ namespace Callator.Huiwu.ViewModels
             // The content must hold a page with Type 0. Otherwise First throws and the designer
             // cannot open.
             CurrentPage = Pages.First(t => t.Type == 0);
+            _saved = JsonHelper.ToJson(Pages, false);
 
             AppendCommand = new RelayCommand<string>(word =>
             {
@@ -150,6 +156,11 @@ namespace Callator.Huiwu.ViewModels
 
         }
 
+        /// <summary>
+        /// Takes the current pages as unchanged (the view calls it after re-fitting unchanged pages).
+        /// </summary>
+        public void MarkUnchanged() => _saved = JsonHelper.ToJson(Pages, false);
+
         /// <returns>是否跳转页面</returns>
         public bool SaveExpansion()
         {
@@ -178,6 +189,7 @@ namespace Callator.Huiwu.ViewModels
             // UI thread.
             if (result.Status == 1)
             {
+                _saved = _model.content;
                 var msgdto = new ToastMessage()
                 {
                     Icon = AlterIcon.Success,

@@ -27,9 +27,10 @@ namespace Callator.Huiwu.ViewModels
         }
         public VExpansionScreen(Meeting_Expansion_Screen _model)
         {
-            // The placeholder is replaced in the model's own content before parsing, so the model
+            // The meeting-name placeholders ("{会议标题}" is the one the designer and the default
+            // welcome page use) are replaced in the model's own content before parsing, so the model
             // passed in is changed too.
-            _model.content = _model.content.Replace("{活动名称}", App.Meeting.Meeting_Name);
+            _model.content = _model.content.Replace("{活动名称}", App.Meeting.Meeting_Name).Replace("{会议标题}", App.Meeting.Meeting_Name);
             Pages =JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
             // First throws if no page has Type 0. ChangePage also throws when the given type is
             // missing.

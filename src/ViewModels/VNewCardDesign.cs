@@ -371,8 +371,8 @@ namespace Callator.Huiwu.ViewModels
             PageList = new ObservableCollection<PrintPageDto>(pagelist);
             //初始化打印纸张
             var page = PageList.FirstOrDefault(p => p.Id == DesignDto.Content.PageSizeIndex);
-            // The page fallback is not written to the content here; PageSizeIndex is updated only
-            // on the next resize or on save.
+            // A stored page missing from the server's list falls back to the mode's first page; the
+            // resize below writes it into the content.
             if (page == null)
             {
                 page = PageList[0];
@@ -382,8 +382,9 @@ namespace Callator.Huiwu.ViewModels
             //初始化是否按照中心打印
             _iscenter = DesignDto.Content.PrintAreaPosition;
             OnPropertyChanged(() => IsCenter);
-            // One resize with the content as stored, after all selections are restored.
-            _resizeAreaAction.Invoke(DesignDto.Content);
+            // One resize after all selections are restored; it writes page, sizes and position into
+            // the content, so the canvas and the saved thumbnail use the selected page.
+            ResizeArea();
         }
 
         /// <summary>

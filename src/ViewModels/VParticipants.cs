@@ -385,7 +385,7 @@ namespace Callator.Huiwu.ViewModels
                 catch (Exception ex)
                 {
                     if (ex is WebOutTimeException || ex is NetErrorException)
-                        UiInvoke(() => { throw ex; });
+                        Element?.Dispatcher.BeginInvoke(new Action(() => { throw ex; }));
                     else
                         DefaultLogger.Error(ex.Message, ex);
                 }

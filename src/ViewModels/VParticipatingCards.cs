@@ -52,7 +52,8 @@ namespace Callator.Huiwu.ViewModels
                         IsDefault = false
                     };
                 }
-                var dialog = new NewCardDesign(dto);
+                // The designer edits a copy, so closing it without saving leaves the listed card as it was.
+                var dialog = new NewCardDesign(JsonHelper.Json<CardDesignDto>(JsonHelper.ToJson(dto)));
                 dialog.Show(null, true);
             });
             GroupCommand = new RelayCommand<CardDesignDto>(dto =>

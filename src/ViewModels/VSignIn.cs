@@ -651,14 +651,20 @@ namespace Callator.Huiwu.ViewModels
             // The box stays disabled for the whole synchronous search, including any modal result
             // dialog.
             _win.KeyWord.IsEnabled = false;
-            //如果是自动签到
-            if (!this.SearchMode && IsAutoSign && IsAutoEnabled)
-                AutoSearch();
-            else//手动签到
-                ManualSearch();
-            _win.KeyWord.IsEnabled = true;
-            _win.KeyWord.Focus(); // ready for the next card read
-            ResetSearchCache();
+            try
+            {
+                //如果是自动签到
+                if (!this.SearchMode && IsAutoSign && IsAutoEnabled)
+                    AutoSearch();
+                else//手动签到
+                    ManualSearch();
+            }
+            finally // a failed search (network) must not leave the box disabled
+            {
+                _win.KeyWord.IsEnabled = true;
+                _win.KeyWord.Focus(); // ready for the next card read
+                ResetSearchCache();
+            }
         }
 
         /// <summary>

@@ -197,9 +197,9 @@ namespace Callator.Huiwu.ViewModels
                 // This must be set before the step changes, because the Finish branch of
                 // InitUIElement copies CurrentGuest.RFID into the text box.
                 CurrentGuest.RFID = CardID;
-                // Changing fields of the same object raises nothing, so CurrentGuest is
-                // re-announced to refresh bindings.
-                OnPropertyChanged(() => CurrentGuest);
+                // Changing fields of the same object raises nothing, so CurrentGuest is set
+                // again to refresh bindings and the shown list (是否制证).
+                CurrentGuest = CurrentGuest;
                 MessengerInstance.Notify<ToastMessage, VMain>(toastMsg, "showtoast");
                 CurrentWriteStep = WriteCardStep.Finish;
                 Console.WriteLine("Step:" + CurrentWriteStep);

@@ -22,6 +22,8 @@ namespace Callator.Huiwu.Views
             this.InitializeComponent();
             this._model = new VMain();
             this.InitModel(this._model);
+            // No journal: Backspace / mouse back would bring back a page whose view model is cleaned up.
+            this.PageContext.Navigated += (sender, e) => this.PageContext.RemoveBackEntry();
             // Menu selection and the optional jump wait until Loaded, so the window exists first;
             // a null or whitespace uri skips the jump.
             this.Loaded += (sender, e) =>

@@ -7,6 +7,7 @@ using Callator.Huiwu.Core.Models.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using NPOI.SS.UserModel;
+using SixLabors.ImageSharp.Processing;
 
 namespace Callator.Huiwu.Server
 {
@@ -536,6 +537,9 @@ namespace Callator.Huiwu.Server
                 var o = new JObject();
                 foreach (var v in values) o[v.Key] = v.Value;
                 var e = o.ToObject<EnrollDetailDto>();
+                // 自定义字段 (无同名属性的列) 存入 Extends, 键为 NameEn 小写
+                e.Extends = values.Where(v => typeof(EnrollDetailDto).GetProperty(v.Key, System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance) == null)
+                    .ToDictionary(v => v.Key.ToLower(), v => v.Value);
                 if (!Has(e.User_Name)) errors.Add($"第{r + 1}行姓名不能为空");
                 if (!Has(e.Phone)) errors.Add($"第{r + 1}行手机号不能为空");
                 else if (!phones.Add(e.Phone)) errors.Add($"第{r + 1}行手机号{e.Phone}重复");
@@ -591,16 +595,34 @@ namespace Callator.Huiwu.Server
             return Ok(WithRight(m, e, pointId));
         }
 
-        /// <summary>人脸识别: 与已注册的照片比对 (同一图像即匹配, 不重建人脸服务)</summary>
+        /// <summary>
+        /// 人脸识别: 与已注册的照片比对, 不重建人脸服务. 两图都解码并缩成 16x16 灰度, 平均像素差最小且不超过
+        /// 24 (0-255) 者即匹配, 所以同一画面重新压缩或缩放后仍能认出. (ImageSharp 随 NPOI 而来; System.Drawing 在此不可用.)
+        /// </summary>
         public HttpResult<List<EnrollDetailDto>> FaceRecognise(string meetingId, string pointId, string image64)
         {
             var m = Meeting(meetingId);
             if (m == null) return Fail<List<EnrollDetailDto>>("活动不存在！");
-            byte[] probe;
-            try { probe = Convert.FromBase64String(image64 ?? ""); }
-            catch (FormatException) { return Fail<List<EnrollDetailDto>>("图片格式错误！"); }
-            return Ok(m.Enrolls.Where(e => Faces.TryGetValue(Key(e.Id), out var f) && Convert.FromBase64String(f).AsSpan().SequenceEqual(probe))
-                .Take(1).Select(e => WithRight(m, e, pointId)).ToList());
+            var probe = Thumb(image64);
+            if (probe == null) return Fail<List<EnrollDetailDto>>("图片格式错误！");
+            double Distance(EnrollDetailDto e) => Faces.TryGetValue(Key(e.Id), out var f) && Thumb(f) is { } t
+                ? probe.Zip(t, (a, b) => Math.Abs(a - b)).Average() : double.MaxValue;
+            return Ok(m.Enrolls.Select(e => (e, d: Distance(e))).Where(x => x.d <= 24).OrderBy(x => x.d)
+                .Take(1).Select(x => WithRight(m, x.e, pointId)).ToList());
+        }
+
+        /// <summary>照片的 16x16 灰度像素; 不是图片时为 null</summary>
+        static byte[] Thumb(string image64)
+        {
+            try
+            {
+                using var image = SixLabors.ImageSharp.Image.Load<SixLabors.ImageSharp.PixelFormats.L8>(Convert.FromBase64String(image64 ?? ""));
+                image.Mutate(x => x.Resize(16, 16));
+                var pixels = new byte[256];
+                image.CopyPixelDataTo(pixels);
+                return pixels;
+            }
+            catch (Exception) { return null; }
         }
 
         #endregion
@@ -611,8 +633,11 @@ namespace Callator.Huiwu.Server
         public HttpResult<Meeting_Expansion_Screen> GetExpansion(string meetingId, int type)
         {
             if (Meeting(meetingId) == null) return Fail<Meeting_Expansion_Screen>("活动不存在！");
+            // 人脸签到扩展屏 (type 1) 的欢迎页另有摄像头区域 (控件 Type 2), 设计页无法添加它
+            var pages = (JArray)Data.DefaultExpansion.DeepClone();
+            if (type == 1) ((JArray)pages.First(p => (int?)p["Type"] == 0)["Controls"]).Add(JObject.FromObject(new { Id = 2, Type = 2, Width = 480, Height = 480, Top = 570, Left = 720 }));
             return Ok(_screens.TryGetValue($"{meetingId}:{type}", out var s) ? s
-                : new Meeting_Expansion_Screen { Meeting_Id = meetingId, Type = type, content = Data.DefaultExpansion.ToString(Formatting.None) });
+                : new Meeting_Expansion_Screen { Meeting_Id = meetingId, Type = type, content = pages.ToString(Formatting.None) });
         }
 
         public HttpResult UpdateExpansion(Meeting_Expansion_Screen s)

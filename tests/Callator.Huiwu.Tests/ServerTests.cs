@@ -56,6 +56,8 @@ namespace Callator.Huiwu.Tests
             Assert.Equal(3, sign.Data.Number);
             Assert.Equal(3, R.GetMeetingSignStaticInfo("1", M, 1, "1").SignInNumber);
             Assert.Equal("李娜", R.GetSignedPageList("1", M, 1, "1").Data.OrderByDescending(s => s.SignInTime).First().User_Name);
+            R.UpdatePrintStatus(guest.Id.ToString());
+            Assert.Equal(1, R.GetEnrolById(guest.Id.ToString()).Print_Status);
 
             var again = R.EnrollSign(M, guest.Id.ToString(), 1, "1", "1");
             Assert.Equal(0, again.Status);
@@ -79,6 +81,7 @@ namespace Callator.Huiwu.Tests
             var add = new InsertEnrollDto { Meeting_Id = M, User_Name = "吴新", Phone = "13700000001", Group_Id = 2, Source = 2 };
             Assert.True(R.AddGuest(add).IsSuccess);
             Assert.Contains("已被", R.AddGuest(add).Message);
+            Assert.Equal(new[] { "普通票" }, R.GetTicketList(M, "3").Select(t => t.Ticket_Name));
 
             var id = Find("13700000001").Id.ToString();
             var edit = new EnrollShowDto { id = id, Name = "吴新新", Phone = "13700000001", group_id = "1", sign_state = 0, print_state = 1 };
@@ -109,6 +112,8 @@ namespace Callator.Huiwu.Tests
             Assert.All(R.GetPrintModeSetting(), m => Assert.Contains(R.GetPrintPageSetting(), p => p.Print_Stup_Id == m.Id));
             Assert.Equal(1, R.EditMeetingCard(new Meeting_Participate_Card { Meeting_Id = M, Card_Content = "{\"Name\":\"新证\"}" }).Status);
             var card = R.GetMeetingCardList(M).Single(c => c.Card_Content.Contains("新证"));
+            Assert.Equal(1, R.EditMeetingCard(new Meeting_Participate_Card { Id = card.Id, Meeting_Id = M, Card_Content = "{\"Name\":\"改证\"}" }).Status);
+            Assert.Contains("改证", R.GetMeetingCardList(M).Single(c => c.Id == card.Id).Card_Content);
             Assert.Equal(1, R.DeleteMeetingCard(card.Id).Status);
             Assert.DoesNotContain(R.GetMeetingCardList(M), c => c.Id == card.Id);
         }
@@ -132,20 +137,33 @@ namespace Callator.Huiwu.Tests
             Assert.Equal(new[] { "姓名", "手机号", "公司名称", "职务" }, titles.Take(4));
 
             Assert.Contains("手机号不能为空", R.ExcelCheck(M, Workbook(titles, new[] { "钱多" }), "1", null).Message);
-            var check = R.ExcelCheck(M, Workbook(titles, new[] { "钱多", "13600000001" }, new[] { "钱少", "13600000002" }), "1", null);
+            var check = R.ExcelCheck(M, Workbook(titles, new[] { "钱多", "13600000001" }, new[] { "钱少", "13600000002", "", "", "", "", "带证件" }), "1", null);
             Assert.Equal("2", check.Data.CountMsg);
             Assert.Equal(1, R.UpLoadExcelCheck(M, check.Data.CacheKey).Status);
-            Assert.Equal("嘉宾", Find("13600000002").Group_Name);
+            var added = Find("13600000002");
+            Assert.Equal(("嘉宾", "带证件"), (added.Group_Name, added.Extends["remark"]));
             Assert.Equal(0, R.UpLoadExcelCheck(M, check.Data.CacheKey).Status);
         }
 
         [Fact]
         public void Face_register_then_recognise()
         {
-            var face = Convert.ToBase64String(new byte[] { 1, 2, 3, 4 });
-            Assert.Equal(1, R.FaceRegister(M, "3", "2", face, false, true).Status);
-            Assert.Equal(3, R.FaceRecognise(M, "2", 1, face).Data.Single().Id);
-            Assert.Empty(R.FaceRecognise(M, "2", 1, Convert.ToBase64String(new byte[] { 9 })).Data);
+            // The same picture at another size and compression is recognised; a different one is not.
+            Assert.Equal(1, R.FaceRegister(M, "3", "2", Jpeg(64, x => x * 4), false, true).Status);
+            Assert.Equal(3, R.FaceRecognise(M, "2", 1, Jpeg(48, x => x * 4)).Data.Single().Id);
+            Assert.Empty(R.FaceRecognise(M, "2", 1, Jpeg(48, x => 255 - x * 4)).Data);
+        }
+
+        /// <summary>size x size grey JPEG whose shade at column x (on a 64-wide scale) is shade(x)</summary>
+        private static string Jpeg(int size, Func<int, int> shade)
+        {
+            using var image = new SixLabors.ImageSharp.Image<SixLabors.ImageSharp.PixelFormats.L8>(size, size);
+            for (var x = 0; x < size; x++)
+                for (var y = 0; y < size; y++)
+                    image[x, y] = new SixLabors.ImageSharp.PixelFormats.L8((byte)shade(x * 64 / size));
+            using var ms = new MemoryStream();
+            SixLabors.ImageSharp.ImageExtensions.SaveAsJpeg(image, ms);
+            return Convert.ToBase64String(ms.ToArray());
         }
 
         [Fact]

@@ -43,6 +43,8 @@ namespace Callator.Huiwu.Core.Dtos
         public int? Audit_Status { get; set; }
         /// <summary>来源：2 = 现场添加</summary>
         public int Source { get; set; }
+        /// <summary>活动自定义字段的值，键为字段 NameEn 小写</summary>
+        public Dictionary<string, string> Extends { get; set; }
     }
 
     /// <summary>

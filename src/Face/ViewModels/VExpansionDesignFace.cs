@@ -37,6 +37,9 @@ namespace Callator.Huiwu.Face.ViewModels
 
         readonly Meeting_Expansion_Screen _model;
 
+        /// <summary>页面上次载入、适配或保存时的 JSON；IsChange 与它比较(服务器的 content 格式不同)</summary>
+        private string _saved;
+
         #endregion
 
         #region 命令
@@ -52,13 +55,14 @@ namespace Callator.Huiwu.Face.ViewModels
         /// <summary>
         /// 获取一个值, 该值指示是否进行了更改
         /// </summary>
-        public bool IsChange => _model != null && JsonHelper.ToJson(Pages, false) != _model.content;
+        public bool IsChange => _model != null && JsonHelper.ToJson(Pages, false) != _saved;
 
         public VExpansionDesignFace(Meeting_Expansion_Screen _dmodel, Action<NewExpansionControlDto, Canvas, double> appendAction)
         {
             _model = _dmodel;
             Pages = JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
             CurrentPage = Pages.First(t => t.Type == 0);
+            _saved = JsonHelper.ToJson(Pages, false);
 
             // Adds the field placeholder "{Title}" as a text control on the current page.
             AppendCommand = new RelayCommand<string>(word =>
@@ -87,6 +91,9 @@ namespace Callator.Huiwu.Face.ViewModels
             });
         }
 
+        /// <summary>把当前页面当作未改动(视图只重新适配了未改动的页面后调用)</summary>
+        public void MarkUnchanged() => _saved = JsonHelper.ToJson(Pages, false);
+
         /// <summary>有更改时询问是否保存</summary>
         public void SaveExpansion()
         {
@@ -100,6 +107,7 @@ namespace Callator.Huiwu.Face.ViewModels
             var result = ExpansionRequestHelper.UpdateExpasion(_model);
             if (result.Status == 1)
             {
+                _saved = _model.content;
                 var msgdto = new ToastMessage()
                 {
                     Icon = AlterIcon.Success,

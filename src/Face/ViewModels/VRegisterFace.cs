@@ -400,11 +400,12 @@ namespace Callator.Huiwu.Face.ViewModels
                 Thread t = new Thread(() =>
                 {
                     Thread.Sleep(3000);
-                    _facetimer.Start();
+                    // Live detection belongs to the Picture step only (the button shows on every step).
+                    if (CurrentStep == RegisterStepEnum.Picture && !_iscleaned) _facetimer.Start();
                 });
                 t.Start();
             }
-            else
+            else if (CurrentStep == RegisterStepEnum.Picture)
             {
                 _facetimer.Start();
             }
@@ -558,8 +559,8 @@ namespace Callator.Huiwu.Face.ViewModels
         /// </summary>
         private void SearchEnroll()
         {
-            // The previous record is replaced before the query, so a status-1 reply with no rows
-            // leaves a blank record and the earlier search state.
+            // The previous record is replaced before the query; a reply with no rows ends in the
+            // not-found state.
             CurrentEnroll = new EnrollDetailDto();
             var searchlistDto = NewRestHelper.Instance.SearchGuestByKeyWord(2, App.MeetingId, App.CurrentUser.Role_Type, App.CurrentUser.Id, App.SignPoint.Signer_Drop_Id, KeyWord, null, null, null, null);
             if (searchlistDto.Status != 1)
@@ -601,6 +602,11 @@ namespace Callator.Huiwu.Face.ViewModels
                         OnPropertyChanged(() => CurrentEnroll);
                         SearchState = SearchResultEnum.检索成功;
                         KeyWord = string.Empty;
+                    }
+                    else
+                    {
+                        ErrorInfo = "未检索到信息！";
+                        SearchState = SearchResultEnum.未检索到;
                     }
                 }
             }

@@ -945,7 +945,9 @@ namespace Callator.Huiwu.Face.ViewModels
                                 return;
                             this.SigninTask();
                         });
-                        IsSignable = true;
+                        // Re-enabled only while the guest still waits (a blocked or cancelled
+                        // sign-in); after a sign-in BeginDetect has already cleared the guest.
+                        IsSignable = SearchState == SearchResultEnum.检索成功;
                     }
                     else
                     {

@@ -155,8 +155,8 @@ namespace Callator.Huiwu.Face.Views
             //选择页面
             ScreenPage.SelectionChanged += (s, e) =>
             {
-                // This assumes a page whose Type equals the selected index. First throws if there
-                // is none.
+                // The fixed items are ordered by page Type (0 welcome, 1 sign-in), so the index is
+                // the Type; the server keeps both pages in every saved layout.
                 _model.CurrentPage = _model.Pages.First(t => t.Type == ScreenPage.SelectedIndex);
                 RatioChange();
             };
@@ -234,12 +234,15 @@ namespace Callator.Huiwu.Face.Views
             // stored control coordinates from the old page width to the new one. For example, an
             // old width of 960 and a new width of 1280 give 1.333.
             var expendRatio = width / _model.CurrentPage.Size.Width;
+            // Re-fitting pages nobody has edited is no change to save.
+            var unchanged = !_model.IsChange;
             _model.CurrentPage.Size = new SizeDto(width, height);
 
             _editCanvas.Width = width;
             _editCanvas.Height = height;
 
             RenderControls(expendRatio);
+            if (unchanged) _model.MarkUnchanged();
         }
 
         private void SetBackground()

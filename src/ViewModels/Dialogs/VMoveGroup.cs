@@ -104,7 +104,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             GroupDtoList = groupDtoList.OrderBy(m => m.Code).ToList();
             // The first group by Code is preselected; if its Code is blank, Move stays disabled
             // until another group is chosen.
-            SelectedGroup = GroupDtoList[0];
+            SelectedGroup = GroupDtoList.FirstOrDefault();
         }
 
         private void MovetoGroup()

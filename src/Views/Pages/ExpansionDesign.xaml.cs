@@ -47,6 +47,9 @@ namespace Callator.Huiwu.Views.Pages
             //创建扩展屏
             _expansionView = new ExpansionView(_dmodel);
             _expansionView.KeyDown += _expansionView_KeyDown;
+            // Its first Show raises Loaded later, and its own Loaded handler draws the display page
+            // over the edit canvas; the editable controls are drawn again after it.
+            _expansionView.Loaded += (sender, e) => RatioChange();
             //背景色
             _model.BackgroundColorCommand = new RelayCommand(() =>
             {
@@ -275,10 +278,13 @@ namespace Callator.Huiwu.Views.Pages
             // new width over old width, so the stored size has to match the size they were last
             // drawn at.
             var ratio = width / _model.CurrentPage.Size.Width;
+            // Re-fitting pages nobody has edited is no change to save.
+            var unchanged = !_model.IsChange;
             _model.CurrentPage.Size = new SizeDto(width, height);
             _editCanvas.Width = width;
             _editCanvas.Height = height;
             RenderControls(ratio);
+            if (unchanged) _model.MarkUnchanged();
         }
 
         private void SetBackground()

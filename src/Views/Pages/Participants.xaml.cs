@@ -3,6 +3,7 @@ using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Enums;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.ViewModels;
@@ -33,11 +34,12 @@ namespace Callator.Huiwu.Views.Pages
                 }
             };
 
-            UserList.MouseLeftButtonDown += (s, e) =>
+            // Handled events too: the grid's cells mark MouseLeftButtonDown handled.
+            UserList.AddHandler(UIElement.MouseLeftButtonDownEvent, new MouseButtonEventHandler((s, e) =>
             {
-                // Clicks on a button or checkbox are left to that control, so they are not toggled
-                // twice.
-                if ((e.OriginalSource is KButton || e.OriginalSource is CheckBox) ||
+                // Clicks on a button or checkbox (or inside one) are left to that control, so they
+                // are not toggled twice.
+                if ((e.OriginalSource is KButton || e.OriginalSource is CheckBox) || (e.OriginalSource as FrameworkElement)?.FindParent<ButtonBase>() != null ||
                 e.LeftButton != MouseButtonState.Pressed) return;
 
                 // Walks up from the clicked element to its row; clicks outside any row, such as on
@@ -47,7 +49,7 @@ namespace Callator.Huiwu.Views.Pages
                 if (enroll == null) return;
 
                 enroll.IsChecked = !enroll.IsChecked;
-            };
+            }), true);
 
             Loaded += Participants_Loaded;
         }

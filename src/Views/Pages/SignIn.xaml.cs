@@ -34,12 +34,18 @@ namespace Callator.Huiwu.Views.Pages
             if (e.Key == Key.Return)
             {
                 txt.IsEnabled = false;
-                _model.SearchCommand.Execute(null);
-                // After each search the box is emptied, re-enabled and refocused, so the next
-                // keyword can be typed straight away.
-                txt.Text = "";
-                txt.IsEnabled = true;
-                txt.Focus();
+                try
+                {
+                    _model.SearchCommand.ExecuteCommand(); // only when it can run (keyword of 4 or more)
+                }
+                finally
+                {
+                    // After each search, a failed one too, the box is emptied, re-enabled and
+                    // refocused, so the next keyword can be typed straight away.
+                    txt.Text = "";
+                    txt.IsEnabled = true;
+                    txt.Focus();
+                }
             }
         }
 

@@ -35,9 +35,16 @@ namespace Callator.Huiwu.Views.Pages
                     // The box is disabled while the search runs and then emptied, so the next
                     // entry starts blank.
                     textBox.IsEnabled = false;
-                    this._model.SearchCommand.Execute(null);
-                    textBox.Text = "";
-                    textBox.IsEnabled = true;
+                    try
+                    {
+                        this._model.SearchCommand.Execute(null);
+                    }
+                    finally // a failed search (network) must not leave the box disabled
+                    {
+                        textBox.Text = "";
+                        textBox.IsEnabled = true;
+                        textBox.Focus(); // so Enter on the empty box moves on to the next step
+                    }
                 }
                 else if (this._model.CurrentGuest != null &&
                          this._model.CurrentGuest.Id != null &&  //表示已经通过查找方式确定了当前嘉宾
@@ -56,9 +63,17 @@ namespace Callator.Huiwu.Views.Pages
             {
                 if (!string.IsNullOrEmpty(transferTextBox.Text))
                 {
-                    // The box is not re-enabled here, unlike the keyword box.
+                    // Disabled while binding; re-enabled when the bind failed or stopped (step still
+                    // BindCard), so Backspace can clear the number for another card.
                     transferTextBox.IsEnabled = false;
-                    this._model.NextCommand.Execute(null);
+                    try
+                    {
+                        this._model.NextCommand.Execute(null);
+                    }
+                    finally
+                    {
+                        transferTextBox.IsEnabled = this._model.CurrentWriteStep == WriteCardStep.BindCard;
+                    }
                 }
             }
             else if (e.Key == Key.Back)
