@@ -21,7 +21,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using Callator.Huiwu.Core;
-using Callator.Huiwu.Core.Const;
 
 namespace Callator.Huiwu.ViewModels
 {

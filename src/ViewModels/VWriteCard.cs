@@ -10,7 +10,6 @@ using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core;
 using Callator.Huiwu.Core.CardReader;
-using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Enums;
 using Callator.Huiwu.Core.Helper;

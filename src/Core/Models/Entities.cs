@@ -52,13 +52,3 @@ namespace Callator.Huiwu.Core.Models.Entities
         public string Title { get; set; }
     }
 }
-
-namespace Callator.Huiwu.Core.Modals
-{
-    /// <summary>
-    /// 导入列映射(首版文件以别名 KeyMap 引用)
-    /// </summary>
-    public class KeyMap
-    {
-    }
-}

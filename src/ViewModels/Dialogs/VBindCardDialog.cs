@@ -1,7 +1,6 @@
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.CardReader;
-using Callator.Huiwu.Core.Const;
 using Callator.Huiwu.Core.Dtos;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Views.Dialogs;
