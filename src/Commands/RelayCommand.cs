@@ -61,7 +61,8 @@ namespace Callator.Huiwu.Commands
         private static T Cast(object parameter)
         {
             if (parameter is T t) return t;
-            if (parameter == null) return default(T);
+            // A removed row's container passes WPF's DisconnectedItem (not IConvertible): treat it as null.
+            if (parameter == null || !(parameter is IConvertible)) return default(T);
             var type = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
             return (T)Convert.ChangeType(parameter, type, CultureInfo.InvariantCulture);
         }
