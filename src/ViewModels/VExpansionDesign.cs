@@ -47,7 +47,7 @@ namespace Callator.Huiwu.ViewModels
 
         #region 命令
 
-        public ICommand AppendCommand { get; }
+        public ICommand AppendCommand { get; protected set; }
         public ICommand SaveCommand { get; }
         public ICommand BackgroundColorCommand { get; set; }
         public ICommand BackgroundImageCommand { get; set; }
@@ -74,6 +74,7 @@ namespace Callator.Huiwu.ViewModels
 
 
         public VExpansionDesign(Meeting_Expansion_Screen _dmodel, Action<NewExpansionControlDto> appendAction = null)
+            : this(_dmodel)
         {
             //关闭之前显示的扩展屏
             if (App.HasExpansion)
@@ -82,13 +83,6 @@ namespace Callator.Huiwu.ViewModels
                 MessengerInstance.Notify<ExpansionView>("close_expansion");
             }
             App.HasExpansion = false;
-
-            _model = _dmodel;
-            Pages = JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
-            // The content must hold a page with Type 0. Otherwise First throws and the designer
-            // cannot open.
-            CurrentPage = Pages.First(t => t.Type == 0);
-            _saved = JsonHelper.ToJson(Pages, false);
 
             AppendCommand = new RelayCommand<string>(word =>
             {
@@ -140,6 +134,19 @@ namespace Callator.Huiwu.ViewModels
                 controls.Add(dto);
                 appendAction?.Invoke(dto);
             });
+        }
+
+        /// <summary>
+        /// Loads the pages and sets up Save and Back; the face designer (VExpansionDesignFace) starts here.
+        /// </summary>
+        protected VExpansionDesign(Meeting_Expansion_Screen _dmodel)
+        {
+            _model = _dmodel;
+            Pages = JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
+            // The content must hold a page with Type 0. Otherwise First throws and the designer
+            // cannot open.
+            CurrentPage = Pages.First(t => t.Type == 0);
+            _saved = JsonHelper.ToJson(Pages, false);
 
             SaveCommand = new RelayCommand(() =>
             {
