@@ -1,6 +1,8 @@
 using System;
 using System.Drawing;
+using System.Windows;
 using System.Windows.Media.Imaging;
+using System.Windows.Threading;
 using AForge.Video;
 using AForge.Video.DirectShow;
 using Callator.Huiwu.Core.Helper;
@@ -17,6 +19,7 @@ namespace Callator.Huiwu.Face.Views
         private VideoCaptureDevice _device;
         private Bitmap _frame;
         private int _index;
+        private bool _closed;
 
         /// <param name="onframe">每一帧(已冻结)，在摄像头线程上调用</param>
         public FaceCamera(Action<BitmapImage> onframe)
@@ -37,6 +40,30 @@ namespace Callator.Huiwu.Face.Views
             _device = new VideoCaptureDevice(devices[_index % devices.Count].MonikerString);
             _device.NewFrame += Device_NewFrame;
             _device.Start();
+        }
+
+        /// <summary>在界面线程上(重新)打开摄像头，页面关闭后不再打开；可在任意线程调用</summary>
+        public void OpenOn(Dispatcher dispatcher) => dispatcher.BeginInvoke(new Action(() =>
+        {
+            if (!_closed) Open();
+        }));
+
+        /// <summary>在界面线程上关闭摄像头，此后不再打开；可在任意线程调用</summary>
+        public void CloseOn(Dispatcher dispatcher) => dispatcher.Invoke(new Action(() =>
+        {
+            _closed = true;
+            Close();
+        }));
+
+        /// <summary>
+        /// 显示一帧: the short side is 240 units, so the centred 216-unit RectGrid covers the VM's crop.
+        /// </summary>
+        public static void ShowFrame(FrameworkElement videoGrid, System.Windows.Controls.Image video, BitmapImage image)
+        {
+            var k = 240.0 / Math.Min(image.PixelWidth, image.PixelHeight);
+            videoGrid.Width = image.PixelWidth * k;
+            videoGrid.Height = image.PixelHeight * k;
+            video.Source = image;
         }
 
         /// <summary>切换到下一个摄像头；只有一个(或没有)时不切换，返回 false</summary>

@@ -20,7 +20,6 @@ namespace Callator.Huiwu.Face.Views
         private readonly VRegisterFace _model;
         private readonly FaceCamera _camera;
         private DateTime _iconTime;
-        private bool _closed;
 
         public RegisterFace()
         {
@@ -39,44 +38,22 @@ namespace Callator.Huiwu.Face.Views
         public Bitmap TakePicture() => _camera.TakePicture();
 
         /// <summary>打开(false)或在断流后重启(true)摄像头；可在任意线程调用</summary>
-        public void ReStartCamera(bool isrestart)
-        {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                if (!_closed) _camera.Open();
-            }));
-        }
+        public void ReStartCamera(bool isrestart) => _camera.OpenOn(Dispatcher);
 
         /// <summary>切换摄像头，只有一个时返回 false</summary>
         public bool ChangeCamera() => _camera.Change();
 
-        public void CloseVideo()
-        {
-            Dispatcher.Invoke(new Action(() =>
-            {
-                _closed = true;
-                _camera.Close();
-            }));
-        }
+        public void CloseVideo() => _camera.CloseOn(Dispatcher);
 
         private void OnFrame(BitmapImage image)
         {
             // While the photo waits for confirmation the preview stays on the frame it was taken from.
             if (_model.CurrentStep == RegisterStepEnum.WaitConfirm) return;
-            Dispatcher.BeginInvoke(new Action(() => ShowFrame(image)));
+            Dispatcher.BeginInvoke(new Action(() => FaceCamera.ShowFrame(VideoGrid, Video, image)));
             // The view model knows this page only after its first step change.
             if (_model.CurrentStep == RegisterStepEnum.SearchGuest || (DateTime.Now - _iconTime).TotalSeconds < 1) return;
             _iconTime = DateTime.Now;
             _model.FreshDeviceIcon(true);
-        }
-
-        private void ShowFrame(BitmapImage image)
-        {
-            // The short side is 240 units, so the centred 216-unit RectGrid covers the VM's crop.
-            var k = 240.0 / Math.Min(image.PixelWidth, image.PixelHeight);
-            VideoGrid.Width = image.PixelWidth * k;
-            VideoGrid.Height = image.PixelHeight * k;
-            Video.Source = image;
         }
 
         private void KeyWord_KeyDown(object sender, KeyEventArgs e)

@@ -17,7 +17,6 @@ namespace Callator.Huiwu.Face.Views
         private readonly VSignInFace _model;
         private readonly FaceCamera _camera;
         private DateTime _iconTime;
-        private bool _closed;
 
         public SignInFace()
         {
@@ -36,42 +35,20 @@ namespace Callator.Huiwu.Face.Views
         public Bitmap TakePicture() => _camera.TakePicture();
 
         /// <summary>打开(false)或在断流后重启(true)摄像头；可在任意线程调用</summary>
-        public void ReStartCamera(bool isrestart)
-        {
-            Dispatcher.BeginInvoke(new Action(() =>
-            {
-                if (!_closed) _camera.Open();
-            }));
-        }
+        public void ReStartCamera(bool isrestart) => _camera.OpenOn(Dispatcher);
 
         /// <summary>切换摄像头，只有一个时返回 false</summary>
         public bool ChangeCamera() => _camera.Change();
 
-        public void CloseVideo()
-        {
-            Dispatcher.Invoke(new Action(() =>
-            {
-                _closed = true;
-                _camera.Close();
-            }));
-        }
+        public void CloseVideo() => _camera.CloseOn(Dispatcher);
 
         private void OnFrame(BitmapImage image)
         {
-            Dispatcher.BeginInvoke(new Action(() => ShowFrame(image)));
+            Dispatcher.BeginInvoke(new Action(() => FaceCamera.ShowFrame(VideoGrid, Video, image)));
             _model.FreshVideo(image);
             if ((DateTime.Now - _iconTime).TotalSeconds < 1) return;
             _iconTime = DateTime.Now;
             _model.FreshDeviceIcon(true);
-        }
-
-        private void ShowFrame(BitmapImage image)
-        {
-            // The short side is 240 units, so the centred 216-unit RectGrid covers the VM's crop.
-            var k = 240.0 / Math.Min(image.PixelWidth, image.PixelHeight);
-            VideoGrid.Width = image.PixelWidth * k;
-            VideoGrid.Height = image.PixelHeight * k;
-            Video.Source = image;
         }
 
         private void KeyWord_KeyDown(object sender, KeyEventArgs e)
