@@ -1,6 +1,4 @@
 using System;
-using System.Runtime.ExceptionServices;
-using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -13,21 +11,12 @@ namespace Callator.Huiwu.Controls
     {
         public static void Show(Action action, string msg = "正在加载...")
         {
-            Exception error = null;
-            var win = new Window
+            KProcess.RunBehind(new Window
             {
                 WindowStyle = WindowStyle.None, ResizeMode = ResizeMode.NoResize, ShowInTaskbar = false,
                 SizeToContent = SizeToContent.WidthAndHeight, WindowStartupLocation = WindowStartupLocation.CenterScreen,
                 Topmost = true, Content = new TextBlock { Text = msg, Margin = new Thickness(30, 20, 30, 20) }
-            };
-            win.ContentRendered += (s, e) => Task.Run(() =>
-            {
-                try { action(); }
-                catch (Exception ex) { error = ex; }
-                win.Dispatcher.Invoke(win.Close);
-            });
-            win.ShowDialog();
-            if (error != null) ExceptionDispatchInfo.Capture(error).Throw();
+            }, action);
         }
     }
 }

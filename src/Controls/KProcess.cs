@@ -43,11 +43,19 @@ namespace Callator.Huiwu.Controls
 
         public static void Start(Action<KProcess> work, string msg)
         {
-            Exception error = null;
             var win = new KProcess(msg);
+            RunBehind(win, () => work(win));
+        }
+
+        /// <summary>
+        /// Shows win modally, runs work on a pool thread once it is drawn, closes win and rethrows work's error.
+        /// </summary>
+        internal static void RunBehind(Window win, Action work)
+        {
+            Exception error = null;
             win.ContentRendered += (s, e) => Task.Run(() =>
             {
-                try { work(win); }
+                try { work(); }
                 catch (Exception ex) { error = ex; }
                 win.Dispatcher.Invoke(win.Close);
             });
