@@ -152,18 +152,16 @@ namespace Callator.Huiwu.Server
             return new EnrollResultDto { Number = order.IndexOf(enrollId) + 1, TotalNumber = order.Count };
         }
 
-        /// <summary>签到: 权限、签到时间、重复签到检查, 记录并计数</summary>
+        /// <summary>签到: 权限、签到结束时间检查, 记录并计数; 提前开启与重复签到由程序自己把关</summary>
         HttpResult<EnrollResultDto> Sign(MeetingData m, EnrollDetailDto e, string pointId, string userId)
         {
             var point = Point(m, pointId);
             if (Has(pointId) && point == null) return Fail<EnrollResultDto>("签到点不存在！");
             var right = WithRight(m, e, pointId);
             if (right.Jurisdiction != 1) return Fail<EnrollResultDto>(right.SignInPoint);
-            if (!IsManager && point != null && (DateTime.Now < point.Point.Begin_Time || DateTime.Now > point.Point.End_Time))
+            if (!IsManager && point != null && DateTime.Now > point.Point.End_Time)
                 return Fail<EnrollResultDto>("当前不在该签到点的签到时间内！");
             var meetingId = Key(m.Meeting.Id);
-            if (Signs.Any(s => s.EnrollId == Key(e.Id) && s.PointId == pointId))
-                return Fail<EnrollResultDto>($"【{e.User_Name}】已在该签到点签到，无法重复签到！");
             Signs.Add(new SignRecord(meetingId, Key(e.Id), pointId, userId, DateTime.Now));
             e.Signer_Number = (e.Signer_Number ?? 0) + 1;
             e.Signer_Time ??= DateTime.Now;

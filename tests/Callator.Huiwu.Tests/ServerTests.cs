@@ -45,7 +45,7 @@ namespace Callator.Huiwu.Tests
         }
 
         [Fact]
-        public void Search_and_sign_in_then_repeat_is_refused()
+        public void Search_and_sign_in_then_repeat_is_recorded()
         {
             var guest = Find("0002");
             Assert.Equal("李娜", guest.User_Name);
@@ -59,9 +59,12 @@ namespace Callator.Huiwu.Tests
             R.UpdatePrintStatus(guest.Id.ToString());
             Assert.Equal(1, R.GetEnrolById(guest.Id.ToString()).Print_Status);
 
-            var again = R.EnrollSign(M, guest.Id.ToString(), 1, "1", "1");
-            Assert.Equal(0, again.Status);
-            Assert.Contains("重复签到", again.Message);
+            // 重复签到与提前开启由程序把关: 服务端照常记录
+            Assert.Equal(3, R.EnrollSign(M, guest.Id.ToString(), 1, "1", "1").Data.Number);
+            Assert.Equal(2, R.GetEnrolById(guest.Id.ToString()).Signer_Number);
+            var signer = R.Login("signer", "signer123").Data;
+            Assert.Equal(1, R.EnrollSign(M, "6", 2, signer.Id, "4").Status);
+            Assert.Equal(1, Find("310115198511202034", "4").Signer_Number);
         }
 
         [Fact]
