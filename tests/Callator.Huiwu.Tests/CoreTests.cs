@@ -52,6 +52,8 @@ namespace Callator.Huiwu.Tests
             var timer = new SignTimerDto(DateTime.Now.AddHours(beginHours), DateTime.Now.AddHours(endHours));
             var changed = new List<string>();
             timer.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+            // Known as soon as it is made (VSignIn reads it right away); manual opening needs Time(true).
+            Assert.Equal(manual ? SignTimeStatus.Begin : expected, timer.Status);
 
             timer.Time(manual);
 

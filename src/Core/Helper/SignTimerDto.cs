@@ -4,7 +4,7 @@ using Callator.Huiwu.Core.Enums;
 namespace Callator.Huiwu.Core.Helper
 {
     /// <summary>
-    /// 签到时段计时: Time() 按当前时间算出 Status 和倒计时(未开始时到开始, 进行中到结束)
+    /// 签到时段计时: 创建时和 Time() 按当前时间算出 Status 和倒计时(未开始时到开始, 进行中到结束)
     /// </summary>
     public class SignTimerDto : KNotifyPropertyChanged
     {
@@ -12,6 +12,7 @@ namespace Callator.Huiwu.Core.Helper
         {
             BeginTime = begin;
             EndTime = end;
+            Time();
         }
 
         public DateTime? BeginTime { get; }
