@@ -246,6 +246,7 @@ namespace Callator.Huiwu.Face.ViewModels
         private RegisterFace _win;
 
         private System.Timers.Timer _facetimer = new System.Timers.Timer();
+        private int _ticking;
         private int _size;
         private int _offx;
         private int _offy;
@@ -366,10 +367,11 @@ namespace Callator.Huiwu.Face.ViewModels
                     }
                     if (res.Status == 1 && res.Data.Count == 1)
                     {
-                        // This writes the backing field, so the setter does not run and
-                        // EnrollShowList still reflects the record shown before.
+                        // This writes the backing field, so the setter does not run; the detail
+                        // list is rebuilt here for the new record.
                         _currentenroll = res.Data[0];
                         _currentenroll.HeadImage64 = HttpsImageHelper.GetImage64(CurrentEnroll.Head);
+                        EnrollShowList = EnrollShowColsHelper.GetDownListItems(_currentenroll);
                         OnPropertyChanged(() => CurrentEnroll);
                     }
                     else
@@ -422,6 +424,9 @@ namespace Callator.Huiwu.Face.ViewModels
                 (sender as System.Timers.Timer)?.Stop();
                 return;
             }
+            // Elapsed runs on pool threads and fires again while a slow detection is still
+            // running; that tick is skipped so ticks never share the crop fields.
+            if (Interlocked.Exchange(ref _ticking, 1) == 1) return;
             try
             {
                 DetectFace();
@@ -429,6 +434,10 @@ namespace Callator.Huiwu.Face.ViewModels
             catch (Exception ex)
             {
                 App.Logger.Error(ex.Message, ex);
+            }
+            finally
+            {
+                _ticking = 0;
             }
         }
 
@@ -559,9 +568,10 @@ namespace Callator.Huiwu.Face.ViewModels
         /// </summary>
         private void SearchEnroll()
         {
-            // The previous record is replaced before the query; a reply with no rows ends in the
-            // not-found state.
+            // The previous record and its state are replaced before the query, so a failed query
+            // leaves nothing signable; a reply with no rows ends in the not-found state.
             CurrentEnroll = new EnrollDetailDto();
+            SearchState = SearchResultEnum.暂无信息;
             var searchlistDto = NewRestHelper.Instance.SearchGuestByKeyWord(2, App.MeetingId, App.CurrentUser.Role_Type, App.CurrentUser.Id, App.SignPoint.Signer_Drop_Id, KeyWord, null, null, null, null);
             if (searchlistDto.Status != 1)
             {
@@ -618,9 +628,12 @@ namespace Callator.Huiwu.Face.ViewModels
         /// </summary>
         private async void InitHeadData()
         {
+            var enroll = CurrentEnroll;
             await Task.Run(() =>
             {
-                CurrentEnroll.HeadImage64 = HttpsImageHelper.GetImage64(CurrentEnroll.Head);
+                enroll.HeadImage64 = HttpsImageHelper.GetImage64(enroll.Head);
+                // A guest cancelled, registered or replaced during the download keeps its new state.
+                if (enroll != CurrentEnroll) return;
                 OnPropertyChanged(() => CurrentEnroll);
                 SearchState = SearchResultEnum.检索成功;
             });

@@ -621,6 +621,10 @@ namespace Callator.Huiwu.Face.ViewModels
             catch (Exception ex)
             {
                 App.Logger.Error(ex.Message, ex);
+                // A failed detection falls back to idle like a tick with no face, so later ticks
+                // detect again.
+                if (this.SignStep == SignStepEnum.人脸检测)
+                    this.SignStep = SignStepEnum.空闲中;
             }
         }
         /// <summary>
@@ -722,6 +726,7 @@ namespace Callator.Huiwu.Face.ViewModels
                     // face out of that square, not out of the full frame.
                     Bitmap zoombmp = bitmap.CaptureImageToBitmap(retdto.Data[0].left, retdto.Data[0].top, retdto.Data[0].right - retdto.Data[0].left, retdto.Data[0].bottom - retdto.Data[0].top);
                     _capture64 = zoombmp.CompressFaceImageToBase64(400, 400);
+                    zoombmp.Dispose();
                     bitmap.Dispose();
                     // If a manual action blocked the page while this frame was being detected, the
                     // crop is kept but recognition is not started.
@@ -848,6 +853,7 @@ namespace Callator.Huiwu.Face.ViewModels
                 }
                 //取截图中最大正方形去识别
                 var zoombmp = bitmaps.CaptureImageToBitmap(_offx, _offy, _size, _size);
+                bitmaps.Dispose();
                 return zoombmp;
             }
         }
@@ -974,6 +980,13 @@ namespace Callator.Huiwu.Face.ViewModels
             catch (Exception ex)
             {
                 App.Logger.Error(ex.Message, ex);
+                // A failed call ends like a miss: the animation stops and detection starts again.
+                UiInvoke(() => _faceStory.Stop());
+                _expansion?.StopStory();
+                if (this.SignStep == SignStepEnum.签到被阻塞)
+                    return;
+                Thread.Sleep(2000);
+                BeginDetect(false);
             }
         }
         private void SigninTask()
@@ -1123,9 +1136,12 @@ namespace Callator.Huiwu.Face.ViewModels
             // The head image is fetched off the UI thread. Success is set only after the image is
             // present, because the state change pushes the guest, image included, to the second
             // screen.
+            var enroll = CurrentEnroll;
             await Task.Run(() =>
             {
-                CurrentEnroll.HeadImage64 = HttpsImageHelper.GetImage64(CurrentEnroll.Head);
+                enroll.HeadImage64 = HttpsImageHelper.GetImage64(enroll.Head);
+                // A guest cleared or replaced during the download is not brought back as found.
+                if (enroll != CurrentEnroll) return;
                 OnPropertyChanged(() => CurrentEnroll);
                 SearchState = SearchResultEnum.检索成功;
             });

@@ -248,8 +248,12 @@ namespace Callator.Huiwu.Face.Views
         private void SetBackground()
         {
             var icon = _model.CurrentPage.Background;
-            // An empty background leaves the canvas brush as it is.
-            if (string.IsNullOrWhiteSpace(icon)) return;
+            // An empty background gives the canvas back the brush it is created with (none).
+            if (string.IsNullOrWhiteSpace(icon))
+            {
+                _editCanvas.Background = null;
+                return;
+            }
             if (icon.StartsWith("#"))
             {
                 _editCanvas.Background = new SolidColorBrush(icon.CastTo<Color>());

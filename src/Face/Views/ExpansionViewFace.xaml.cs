@@ -56,6 +56,8 @@ namespace Callator.Huiwu.Face.Views
                 _scan = null;
                 if (!string.IsNullOrWhiteSpace(page.Background))
                     ScreenMap.Background = page.Background.StartsWith("#") ? new SolidColorBrush(page.Background.CastTo<Color>()) : (Brush)new ImageBrush(Picture(page.Background));
+                else
+                    ScreenMap.Background = null;
                 // Stored coordinates are for the designer's page width; they are scaled to this screen.
                 var k = Width / page.Size.Width;
                 foreach (var control in page.Controls)
