@@ -256,6 +256,7 @@ namespace Callator.Huiwu.ViewModels
                     pageHelper.BtnFirst.IsEnabled = pageHelper.BtnPrev.IsEnabled = false;
                 }
                 _pindex = 1;
+                _ads = null; // a keyword search drops the advanced-search criteria
                 ShowDataAsync();
             });
 
@@ -299,9 +300,9 @@ namespace Callator.Huiwu.ViewModels
 
             MessengerInstance.Register(this, () => ShowDataAsync(), "refresh_list");
 
-            // Only this path passes advanced-search criteria. Every other reload passes null, so
-            // those criteria are not carried over to later reloads.
-            MessengerInstance.Register<AdvancedSearchDto>(this, ShowDataAsync, "advanced_search");
+            // The advanced-search criteria are kept, so page and filter changes and refreshes
+            // reload with them until the next keyword search.
+            MessengerInstance.Register<AdvancedSearchDto>(this, dto => ShowDataAsync(_ads = dto), "advanced_search");
 
             PageChangeCommand = new RelayCommand<PageChangedEventArgs>((a) =>
             {
@@ -347,7 +348,8 @@ namespace Callator.Huiwu.ViewModels
         /// </summary>
         private void printdto(EnrollShowDto dto)
         {
-            var print = enrollData.FirstOrDefault(n => n.Id.ToString() == dto.id);
+            // A reload may have replaced the page list since the row was shown; then the record is fetched.
+            var print = enrollData?.FirstOrDefault(n => n.Id.ToString() == dto.id) ?? NewRestHelper.Instance.GetEnrolById(dto.id);
             PrintResult res = PrintCardHelper.PrintLabel(print, App.FieldList);
             if (res.Code == PrintCodeEnum.Success)
             {
@@ -397,6 +399,11 @@ namespace Callator.Huiwu.ViewModels
 
         private List<EnrollDetailDto> enrollData = null;
 
+        /// <summary>
+        /// The last advanced-search criteria; null after a keyword search.
+        /// </summary>
+        private AdvancedSearchDto _ads;
+
         private void ShowData(AdvancedSearchDto ads = null)
         {
             if (_pindex == 0) return;
@@ -405,7 +412,7 @@ namespace Callator.Huiwu.ViewModels
             // Clearing first removes the stale rows while the request is still running.
             UiInvoke(() => { EnrollShowData.Clear(); });
             if (ads == null)
-                ads = new AdvancedSearchDto();
+                ads = _ads ?? new AdvancedSearchDto();
 
             var signState = SelectedSignState.signState;
             var bindState = SelectCardState.bindState;
@@ -520,9 +527,7 @@ namespace Callator.Huiwu.ViewModels
                 // A freshly loaded page starts with nothing ticked.
                 IsSelectedAll = false;
                 OnPropertyChanged(() => SelectedCount);
-                // The keyword is cleared after every load, so the next search without a new
-                // keyword returns everyone.
-                KeyWord = "";
+                // The keyword stays in the box, so later pages and filter changes keep the search.
             });
         }
 

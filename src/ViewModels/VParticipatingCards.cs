@@ -43,7 +43,7 @@ namespace Callator.Huiwu.ViewModels
                 if (dto == null)
                 {
                     // A new card starts from the configured default content with the name cleared.
-                    var content = JsonHelper.Json<CardContentDto>(_defaultContent);
+                    var content = JsonHelper.Json<CardContentDto>(_defaultContent) ?? new CardContentDto();
                     content.Name = string.Empty;
                     dto = new CardDesignDto()
                     {

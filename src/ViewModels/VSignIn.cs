@@ -329,10 +329,7 @@ namespace Callator.Huiwu.ViewModels
             });
 
             //关闭程序 停止读卡器
-            Application.Current.Exit += (sender, args) =>
-            {
-                this.StopReadCard();
-            };
+            Application.Current.Exit += this.App_Exit;
 
             //窗口加载
             LoadedCommand = new RelayCommand(InitLoadedData);
@@ -534,6 +531,11 @@ namespace Callator.Huiwu.ViewModels
         private void StopReadCard()
         {
             _cardreader?.StopRead();
+        }
+
+        private void App_Exit(object sender, ExitEventArgs args)
+        {
+            this.StopReadCard();
         }
 
         /// <summary>
@@ -1016,6 +1018,7 @@ namespace Callator.Huiwu.ViewModels
         public override void Cleanup()
         {
             _timer.Stop();
+            Application.Current.Exit -= this.App_Exit;
             try
             {
                 this.StopReadCard();

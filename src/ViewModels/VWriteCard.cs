@@ -364,9 +364,9 @@ namespace Callator.Huiwu.ViewModels
                 System.Threading.Thread.Sleep(500);
                 try
                 {
-                    // This is re-checked after the wait, so a page cleaned up meanwhile never
-                    // starts the reader.
-                    if (isCleanUped) return;
+                    // This is re-checked after the wait, so a page cleaned up meanwhile, or one
+                    // that has left BindCard by Back, never starts the reader.
+                    if (isCleanUped || CurrentWriteStep != WriteCardStep.BindCard) return;
                     // The IsReading check avoids a second start when Next is pressed again after
                     // Back.
                     if (!reader.IsReading())
@@ -669,15 +669,15 @@ namespace Callator.Huiwu.ViewModels
 
         bool isCleanUped = false;
         /// <summary>
-        /// Exceptions are swallowed. isCleanUped is set in finally, so delayed starts and queued UI
-        /// callbacks stop even if StopReader throws.
+        /// Exceptions are swallowed. isCleanUped and base.Cleanup are in finally, so delayed starts
+        /// and queued UI callbacks stop and the messenger registration goes even if StopReader
+        /// throws.
         /// </summary>
         public override void Cleanup()
         {
             try
             {
                 StopReader();
-                base.Cleanup();
             }
             catch (Exception)
             {
@@ -685,6 +685,7 @@ namespace Callator.Huiwu.ViewModels
             finally
             {
                 isCleanUped = true;
+                base.Cleanup();
             }
         }
     }

@@ -121,6 +121,8 @@ namespace Callator.Huiwu.Views
                     this.ScreenMap.Background = ib;
                 }
             }
+            else
+                this.ScreenMap.Background = null;
 
             // The ratio must be taken before Size is overwritten below. For example, a 1920-wide
             // design in a 3840-wide window gives 2, so Left 100 becomes 200. Because Size now

@@ -633,8 +633,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 return;
             }
 
-            // The trimmed copy is used only for the check. paras below takes EnrollDto.Phone as
-            // entered.
+            // The trimmed copy is both checked and sent in paras below.
             var phone = this.EnrollDto.Phone?.Trim() ?? string.Empty;
             if (!VerifyHelper.IsPhone(phone))
             {
@@ -677,8 +676,8 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 User_Name = this.EnrollDto.User_Name,
                 Company = this.EnrollDto.Company,
                 Position = this.EnrollDto.Position,
-                Phone = this.EnrollDto.Phone,
-                Card_Id = this.EnrollDto.Card_Id,
+                Phone = phone,
+                Card_Id = this.EnrollDto.Card_Id?.Trim(),
                 Source = 2,
                 Ticket_Product_Id = this.CurrentSelectTicket?.Id
             };

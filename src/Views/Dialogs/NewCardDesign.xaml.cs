@@ -50,11 +50,12 @@ namespace Callator.Huiwu.Views.Dialogs
         /// </summary>
         private void InitControls(bool resizeArea=true)
         {
-            CardMap.Children.Clear();
-
             var content = _model.DesignDto.Content;
 
             if(resizeArea) ResizeArea(content);
+
+            // Cleared after ResizeArea: with a plate checked it has already drawn the controls once.
+            CardMap.Children.Clear();
 
             foreach (var dto in content.Controls)
             {

@@ -290,8 +290,12 @@ namespace Callator.Huiwu.Views.Pages
         private void SetBackground()
         {
             var bg = _model.CurrentPage.Background;
-            // An empty background leaves whatever brush the canvas already has.
-            if (string.IsNullOrWhiteSpace(bg)) return;
+            // An empty background gives the canvas back the brush it is created with (none).
+            if (string.IsNullOrWhiteSpace(bg))
+            {
+                _editCanvas.Background = null;
+                return;
+            }
             //设置面板背景图
             if (bg.StartsWith("#"))
                 _editCanvas.Background = new SolidColorBrush(bg.CastTo<System.Windows.Media.Color>());

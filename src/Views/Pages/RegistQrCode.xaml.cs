@@ -42,8 +42,8 @@ namespace Callator.Huiwu.Views.Pages
                 // showing the alert.
                 if (!path.ShowDialog().GetValueOrDefault().Equals(true)) return ;
 
-                var c = QrCodeHelper.QrCode(model.qr_code, 300, 300);
-                c.Save(path.FileName);
+                using (var c = QrCodeHelper.QrCode(model.qr_code, 300, 300))
+                    c.Save(path.FileName);
             }
 
             KMessageBox.Alert("二维码下载成功", icon: AlterIcon.Success);
