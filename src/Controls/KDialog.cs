@@ -70,9 +70,9 @@ namespace Callator.Huiwu.Controls
         public bool? Show(KWindow owner = null, bool isModel = true, bool isfocus = false)
         {
             // Not a non-modal dialog (ExceptionDialog closes itself, and would take an owned dialog with it).
-            Window o = owner ?? Application.Current?.Windows.OfType<Window>().LastOrDefault(w => w != this && w.IsActive && !(w is KDialog d && !d._isModel))
+            Window ownerWindow = owner ?? Application.Current?.Windows.OfType<Window>().LastOrDefault(w => w != this && w.IsActive && !(w is KDialog d && !d._isModel))
                        ?? Application.Current?.MainWindow;
-            if (o != null && o != this && o.IsVisible) Owner = o;
+            if (ownerWindow != null && ownerWindow != this && ownerWindow.IsVisible) Owner = ownerWindow;
             else WindowStartupLocation = WindowStartupLocation.CenterScreen;
             if (isfocus)
                 Loaded += (s, e) => MoveFocus(new TraversalRequest(FocusNavigationDirection.First));

@@ -70,11 +70,11 @@ namespace Callator.Huiwu.ViewModels
             App.IsReSign = false;
             App.SignPoint = null;
             //进入签到系统页面
-            EnterSignCommand = new RelayCommand<object[]>(dto =>
+            EnterSignCommand = new RelayCommand<object[]>(args =>
             {
-                // dto[0] is the ActivityDto and dto[1] is the mode code "1" to "4". An unknown
+                // args[0] is the ActivityDto and args[1] is the mode code "1" to "4". An unknown
                 // code falls back to Normal. A null code throws.
-                switch (dto[1].ToString())
+                switch (args[1].ToString())
                 {
                     case "1":
                         App.SignMode=SignInMode.Normal;
@@ -92,7 +92,7 @@ namespace Callator.Huiwu.ViewModels
                         App.SignMode = SignInMode.Normal;
                         break;
                 }
-                OpenMainView((ActivityDto)dto[0]);
+                OpenMainView((ActivityDto)args[0]);
             });
             LogoutCommand = new RelayCommand(() =>
             {

@@ -41,8 +41,7 @@ namespace Callator.Huiwu.ViewModels
 
         private void SubmitNewAddActivityForm()
         {
-            var obj = this.ActivityDto;
-            var result = NewRestHelper.Instance.AddMeeting(obj);
+            var result = NewRestHelper.Instance.AddMeeting(this.ActivityDto);
             if (result.Status != 1)
             {
                 KMessageBox.Alert(result.Message, null, AlterIcon.Failed);

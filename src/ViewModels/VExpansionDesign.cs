@@ -73,8 +73,8 @@ namespace Callator.Huiwu.ViewModels
 
 
 
-        public VExpansionDesign(Meeting_Expansion_Screen _dmodel, Action<NewExpansionControlDto> appendAction = null)
-            : this(_dmodel)
+        public VExpansionDesign(Meeting_Expansion_Screen model, Action<NewExpansionControlDto> appendAction = null)
+            : this(model)
         {
             //关闭之前显示的扩展屏
             if (App.HasExpansion)
@@ -139,9 +139,9 @@ namespace Callator.Huiwu.ViewModels
         /// <summary>
         /// Loads the pages and sets up Save and Back; the face designer (VExpansionDesignFace) starts here.
         /// </summary>
-        protected VExpansionDesign(Meeting_Expansion_Screen _dmodel)
+        protected VExpansionDesign(Meeting_Expansion_Screen model)
         {
-            _model = _dmodel;
+            _model = model;
             Pages = JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
             // The content must hold a page with Type 0. Otherwise First throws and the designer
             // cannot open.
@@ -175,8 +175,8 @@ namespace Callator.Huiwu.ViewModels
             // returns false on every path.
             if (IsChange)
             {
-                var isQuit = KMessageBox.Confirm("是否需要保存当前操作？", "确认", "取消", owner: null);
-                if (isQuit)
+                var shouldSave = KMessageBox.Confirm("是否需要保存当前操作？", "确认", "取消", owner: null);
+                if (shouldSave)
                 {
                     _model.content = JsonHelper.ToJson(Pages, false);
                     Save();
@@ -197,14 +197,14 @@ namespace Callator.Huiwu.ViewModels
             if (result.Status == 1)
             {
                 _saved = _model.content;
-                var msgdto = new ToastMessage()
+                var toast = new ToastMessage()
                 {
                     Icon = AlterIcon.Success,
                     Message = "保存扩展屏样式成功!"
                 };
                 UiInvoke(() =>
                 {
-                    MessengerInstance.Notify<ToastMessage, VMain>(msgdto, "showtoast");
+                    MessengerInstance.Notify<ToastMessage, VMain>(toast, "showtoast");
                 });
             }
             else

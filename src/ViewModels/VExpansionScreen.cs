@@ -25,13 +25,13 @@ namespace Callator.Huiwu.ViewModels
                 this.OnPropertyChanged(() => CurrentPage);
             }
         }
-        public VExpansionScreen(Meeting_Expansion_Screen _model)
+        public VExpansionScreen(Meeting_Expansion_Screen model)
         {
             // The meeting-name placeholders ("{会议标题}" is the one the designer and the default
             // welcome page use) are replaced in the model's own content before parsing, so the model
             // passed in is changed too.
-            _model.content = _model.content.Replace("{活动名称}", App.Meeting.Meeting_Name).Replace("{会议标题}", App.Meeting.Meeting_Name);
-            Pages =JsonHelper.JsonList<ExpansionDto>(_model.content).ToList();
+            model.content = model.content.Replace("{活动名称}", App.Meeting.Meeting_Name).Replace("{会议标题}", App.Meeting.Meeting_Name);
+            Pages =JsonHelper.JsonList<ExpansionDto>(model.content).ToList();
             // First throws if no page has Type 0. ChangePage also throws when the given type is
             // missing.
             CurrentPage = Pages.First(t => t.Type == 0);

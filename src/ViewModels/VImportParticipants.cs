@@ -62,8 +62,7 @@ namespace Callator.Huiwu.ViewModels
                     // the check.
                     ExcelCach = null;
                     isCheckOk = false;
-                    UploadParticipantsExcel uploadParticipantsExcel=(Element as UploadParticipantsExcel);
-                    var txt = uploadParticipantsExcel?.excelFilePath;
+                    var txt = (Element as UploadParticipantsExcel)?.excelFilePath;
                     if(txt!=null)
                     {
                         // Resets the file prompt text and color for the next upload.

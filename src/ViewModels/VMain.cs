@@ -23,7 +23,7 @@ namespace Callator.Huiwu.ViewModels
         private ObservableCollection<MenuDto> _menus;
         private MenuDto _selectedItem;
         private ActivityDto _activity;
-        private string _point;
+        private string _pointName;
         private bool _ismanager;
 
         #region 按钮命令
@@ -73,10 +73,10 @@ namespace Callator.Huiwu.ViewModels
 
         public string PointName
         {
-            get => _point;
+            get => _pointName;
             set
             {
-                _point = value;
+                _pointName = value;
                 OnPropertyChanged(() => PointName);
             }
         }
@@ -109,8 +109,7 @@ namespace Callator.Huiwu.ViewModels
                         var page = window.PageContext.Content as ExpansionDesign;
                         var vm = page.DataContext as VExpansionDesign;
 
-                        var b = vm?.SaveExpansion();
-                        if (b == true) return;
+                        if (vm?.SaveExpansion() == true) return;
                     }
 
                 }
@@ -186,25 +185,25 @@ namespace Callator.Huiwu.ViewModels
 
         private void InitMenusData()
         {
-            var dto = ConfigHelper.ReadList<MenuDto>("menus");
+            var menus = ConfigHelper.ReadList<MenuDto>("menus");
 
             // Face mode hides menu 1; other modes hide 2 and 3. Menu 4 exists only in RFID mode.
             if (App.SignMode != SignInMode.FaceRecognition)
             {
-                dto = dto.Where(m => m.Id != 2 && m.Id != 3).ToList();
+                menus = menus.Where(m => m.Id != 2 && m.Id != 3).ToList();
             }
             else
             {
-                dto = dto.Where(m => m.Id != 1).ToList();
+                menus = menus.Where(m => m.Id != 1).ToList();
             }
 
-            if (App.SignMode != SignInMode.RfidReader) dto = dto.Where(m => m.Id != 4).ToList();
+            if (App.SignMode != SignInMode.RfidReader) menus = menus.Where(m => m.Id != 4).ToList();
 
             // Keeps items whose Permissions is at least the role number. Role 1 sees items with
             // permission 1, 2 and up; role 2 loses items with permission 1.
-            dto = dto.Where(s => s.Permissions >= App.CurrentUser.Role_Type).ToList();
+            menus = menus.Where(s => s.Permissions >= App.CurrentUser.Role_Type).ToList();
 
-            dto.ForEach(t =>
+            menus.ForEach(t =>
             {
                 // Bare file names get the image folder prefix, e.g. "a.png" becomes
                 // "/Contents/Images2/a.png". Blank names and rooted paths are left unchanged.
@@ -215,18 +214,18 @@ namespace Callator.Huiwu.ViewModels
             Activity = App.Meeting;
 
             //检测是否有最新版本
-            foreach (var pag in dto)
+            foreach (var menu in menus)
             {
-                pag.Enabled = true;
-                if (pag.Url == "SystemUpgrade.xaml" && App.HasUpgrade)
+                menu.Enabled = true;
+                if (menu.Url == "SystemUpgrade.xaml" && App.HasUpgrade)
                 {
-                    pag.HasTag = true;
-                    pag.TagWord = "NEW";
+                    menu.HasTag = true;
+                    menu.TagWord = "NEW";
                 }
             }
 
             // A new collection replaces the old one so one change notification refreshes the menu.
-            Menus = new ObservableCollection<MenuDto>(dto);
+            Menus = new ObservableCollection<MenuDto>(menus);
         }
 
         private void CheckSystem()

@@ -59,20 +59,20 @@ namespace Callator.Huiwu.ViewModels
                 // Changing the mode writes the type into the content, then rebinds the page list.
                 // That selects the first page and so resizes the area. Assigning null here throws.
                 DesignDto.Content.Type = value.Id;
-                _bindpagelist(value);
+                BindPageList(value);
             }
         }
         private List<PrintPageDto> allpagelist;
         private ObservableCollection<PrintPageDto> _pagelist;
-        private void _bindpagelist(PrintMode _mode)
+        private void BindPageList(PrintMode mode)
         {
             // Assumes every mode has at least one page; with none, PageList[0] throws.
-            var templist = allpagelist.Where(m => m.Print_Stup_Id == _mode.Id).ToList();
+            var templist = allpagelist.Where(m => m.Print_Stup_Id == mode.Id).ToList();
             PageList = new ObservableCollection<PrintPageDto>(templist);
             SelectPage = PageList[0];
             // Modes without an offset support only the start position, so the centre choice is
             // reset. That also triggers another resize.
-            if (!_mode.Has_Offset)
+            if (!mode.Has_Offset)
             {
                 IsCenter = EnumPosition.Start;
             }
@@ -186,12 +186,12 @@ namespace Callator.Huiwu.ViewModels
                 {
                     KDialog.CloseDialog(false);
                     MessengerInstance.Notify<VParticipatingCards>("refresh_list");
-                    var toastx = new ToastMessage()
+                    var toast = new ToastMessage()
                     {
                         Icon = AlterIcon.Success,
                         Message = "保存参会证样式[" + DesignDto.Content.Name + "]成功!"
                     };
-                    MessengerInstance.Notify<ToastMessage, VMain>(toastx, "showtoast");
+                    MessengerInstance.Notify<ToastMessage, VMain>(toast, "showtoast");
                 }
                 else
                 {
@@ -232,8 +232,8 @@ namespace Callator.Huiwu.ViewModels
                 }
                 else
                 {
-                    var except = new ExceptionDialog(result.Code.ToString());
-                    except.Show(null, false);
+                    var dialog = new ExceptionDialog(result.Code.ToString());
+                    dialog.Show(null, false);
                 }
             });
             AppendControlCommand = new RelayCommand<string>(text =>
@@ -303,8 +303,7 @@ namespace Callator.Huiwu.ViewModels
                     return;
                 // The image is stored inline as Base64 in the content, so it ends up in the saved
                 // JSON. There is no size limit here, unlike the QR code image.
-                var str = ImageHelper.Base64(dialog.FileName);
-                DesignDto.Content.Background = str;
+                DesignDto.Content.Background = ImageHelper.Base64(dialog.FileName);
             });
             QrcodeCommand = new RelayCommand(() =>
             {
@@ -321,7 +320,7 @@ namespace Callator.Huiwu.ViewModels
                 }
                 var str = ImageHelper.Base64(dialog.FileName);
                 // Type 3 is an uploaded image control, placed at 50,50 with a 60×60 size.
-                var entity = new CardControlDto()
+                var control = new CardControlDto()
                 {
                     Id = DesignDto.Content.Controls.Count + 1,
                     Type = 3,
@@ -331,8 +330,8 @@ namespace Callator.Huiwu.ViewModels
                     Width = 60,
                     Height = 60
                 };
-                DesignDto.Content.Controls.Add(entity);
-                appendAction?.Invoke(entity);
+                DesignDto.Content.Controls.Add(control);
+                appendAction?.Invoke(control);
             });
             BindPageListCommand = new RelayCommand(() =>
             {

@@ -304,11 +304,11 @@ namespace Callator.Huiwu.ViewModels
             // reload with them until the next keyword search.
             MessengerInstance.Register<AdvancedSearchDto>(this, dto => ShowDataAsync(_ads = dto), "advanced_search");
 
-            PageChangeCommand = new RelayCommand<PageChangedEventArgs>((a) =>
+            PageChangeCommand = new RelayCommand<PageChangedEventArgs>((args) =>
             {
                 // A page index of 0 from the pager is treated as page 1.
-                _pindex = a.PageIndex == 0 ? 1 : a.PageIndex;
-                _size = a.PageSize;
+                _pindex = args.PageIndex == 0 ? 1 : args.PageIndex;
+                _size = args.PageSize;
                 ShowDataAsync();
             });
 
@@ -349,8 +349,8 @@ namespace Callator.Huiwu.ViewModels
         private void printdto(EnrollShowDto dto)
         {
             // A reload may have replaced the page list since the row was shown; then the record is fetched.
-            var print = enrollData?.FirstOrDefault(n => n.Id.ToString() == dto.id) ?? NewRestHelper.Instance.GetEnrolById(dto.id);
-            PrintResult res = PrintCardHelper.PrintLabel(print, App.FieldList);
+            var enroll = enrollData?.FirstOrDefault(n => n.Id.ToString() == dto.id) ?? NewRestHelper.Instance.GetEnrolById(dto.id);
+            PrintResult res = PrintCardHelper.PrintLabel(enroll, App.FieldList);
             if (res.Code == PrintCodeEnum.Success)
             {
                 NewRestHelper.Instance.UpdatePrintStatus(dto.id);
@@ -498,17 +498,17 @@ namespace Callator.Huiwu.ViewModels
                 // FieldList order.
                 int startIndex = 7;
 
-                var header = (Element as Participants)?.UserList.Columns;
+                var columns = (Element as Participants)?.UserList.Columns;
 
                 foreach (var item in App.FieldList)
                 {
                     // Other hosts of this model (message pages) have no such grid.
-                    if (header == null) break;
+                    if (columns == null) break;
                     if (item.NameEn.ToLower() == "user_name" || item.NameEn.ToLower() == "phone" || item.Type == FiledTypeEnum.Image)
                         continue;
                     // A column whose header already exists is skipped, so reloading never
                     // duplicates columns. Columns are only ever added here, never removed.
-                    if (header.FirstOrDefault(c => c.Header.ToString() == item.Title.ToLower()) != null) continue;
+                    if (columns.FirstOrDefault(c => c.Header.ToString() == item.Title.ToLower()) != null) continue;
                     DataGridColumn col = new DataGridTextColumn()
                     {
                         Header = item.Title.ToLower(),
@@ -516,7 +516,7 @@ namespace Callator.Huiwu.ViewModels
                         Binding = new Binding("Extends[" + item.NameEn.ToLower() + "]"),
                         CellStyle= (Style)Element.FindResource("TooltipCell1")
                     };
-                    header.Insert(startIndex, col);
+                    columns.Insert(startIndex, col);
                     startIndex++;
                 }
                 foreach (var item in list)

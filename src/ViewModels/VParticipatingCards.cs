@@ -64,17 +64,17 @@ namespace Callator.Huiwu.ViewModels
             DeleteCardCommand = new RelayCommand<CardDesignDto>(dto =>
             {
                 // Deletion happens only after the user confirms.
-                var tmp = KMessageBox.Confirm("确认要删除[" + dto.Content.Name + "]参会证？", "确认", "取消");
-                if (!tmp) return;
+                var confirmed = KMessageBox.Confirm("确认要删除[" + dto.Content.Name + "]参会证？", "确认", "取消");
+                if (!confirmed) return;
                 var result = NewRestHelper.Instance.DeleteMeetingCard(dto.Id);
                 if (result.Status == 1)
                 {
-                    var toastx = new ToastMessage()
+                    var toast = new ToastMessage()
                     {
                         Icon = AlterIcon.Success,
                         Message = "删除参会证[" + dto.Content.Name + "]样式成功!"
                     };
-                    MessengerInstance.Notify<ToastMessage, VMain>(toastx, "showtoast");
+                    MessengerInstance.Notify<ToastMessage, VMain>(toast, "showtoast");
                     // Reloads from the server so the list reflects the deletion.
                     InitCardList();
                 }
@@ -103,7 +103,7 @@ namespace Callator.Huiwu.ViewModels
                     cards = new List<Core.Models.Entities.Meeting_Participate_Card>();
                 cards.Add(new Core.Models.Entities.Meeting_Participate_Card() { Card_Content = _defaultContent, Is_Default = true });
             }
-            var dlist = new List<CardDesignDto>();
+            var designs = new List<CardDesignDto>();
             foreach (var card in cards)
             {
                 var dto = new CardDesignDto
@@ -115,12 +115,12 @@ namespace Callator.Huiwu.ViewModels
                     MeetingId = card.Meeting_Id,
                     Tickets = card.Ticket_Id
                 };
-                dlist.Add(dto);
+                designs.Add(dto);
             }
             // Descending on the bool puts the default card first; the ordering is stable, so the
             // rest keep the server's order.
-            dlist = dlist.OrderByDescending(m => m.IsDefault).ToList();
-            CardList = new ObservableCollection<CardDesignDto>(dlist);
+            designs = designs.OrderByDescending(m => m.IsDefault).ToList();
+            CardList = new ObservableCollection<CardDesignDto>(designs);
         }
         #endregion
     }

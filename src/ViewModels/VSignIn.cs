@@ -482,14 +482,14 @@ namespace Callator.Huiwu.ViewModels
         /// <summary>
         /// 刷新图标
         /// </summary>
-        private void FreshDeviceIcon(bool flag)
+        private void FreshDeviceIcon(bool connected)
         {
             // Reader callbacks may arrive off the UI thread, so the icon and tooltip are set
             // through UiInvoke.
             UiInvoke(() =>
             {
                 if (_iscleaned) return;
-                if (flag)
+                if (connected)
                 {
                     string uri = "/Contents/Icons/device_on2.png";
                     this.DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + uri, UriKind.Absolute));
@@ -558,12 +558,12 @@ namespace Callator.Huiwu.ViewModels
             });
         }
 
-        private void ReaderAler(string m)
+        private void ReaderAler(string message)
         {
             UiInvoke(() =>
             {
                 if (_iscleaned) return;
-                new ExceptionDialog(m).Show(null, isModel: false);
+                new ExceptionDialog(message).Show(null, isModel: false);
             });
         }
 
@@ -813,8 +813,8 @@ namespace Callator.Huiwu.ViewModels
             // even if the check-in below then fails.
             if (IsAutoPrint)
             {
-                var flag = PrintCardHelper.PrintLabel(dto, App.FieldList);
-                if (flag.Code == PrintCodeEnum.Success)
+                var printResult = PrintCardHelper.PrintLabel(dto, App.FieldList);
+                if (printResult.Code == PrintCodeEnum.Success)
                 {
                     NewRestHelper.Instance.UpdatePrintStatus(dto.Id.ToString());
                     // Mirrors locally the print count just reported to the server.
@@ -822,7 +822,7 @@ namespace Callator.Huiwu.ViewModels
                 }
                 else
                 {
-                    if (flag.Code == PrintCodeEnum.Cancel)
+                    if (printResult.Code == PrintCodeEnum.Cancel)
                     {
                         new SignInResultDialog(SignResult.Fail, "签到失败", "打印参会证被取消，取消签到！", true).Show(null, isModel: true);
                         this.Keyword = String.Empty;
@@ -830,7 +830,7 @@ namespace Callator.Huiwu.ViewModels
                     }
                     else
                     {
-                        new ExceptionDialog(flag.Code.ToString() + "，取消签到！").Show(null, isModel: false);
+                        new ExceptionDialog(printResult.Code.ToString() + "，取消签到！").Show(null, isModel: false);
                         this.Keyword = String.Empty;
                         return;
                     }
@@ -906,25 +906,25 @@ namespace Callator.Huiwu.ViewModels
             }
 
             //expansion
-            var ennguestdata = EnrollShowColsHelper.GetEnrollKeyValue(dto);
+            var enrollValues = EnrollShowColsHelper.GetEnrollKeyValue(dto);
 
             var userinfo = new Dictionary<string, string>();
             // One entry per non-expand field, keyed by the lower-cased title and looked up by
             // lower-cased NameEn; a missing value becomes "". Two titles differing only by case
             // would make Add throw.
-            foreach (var i in App.FieldList)
+            foreach (var field in App.FieldList)
             {
-                if (i.Type == FiledTypeEnum.Expand)
+                if (field.Type == FiledTypeEnum.Expand)
                 {
                     continue;
                 }
-                if (ennguestdata.Keys.Contains(i.NameEn.ToLower()))
+                if (enrollValues.Keys.Contains(field.NameEn.ToLower()))
                 {
-                    userinfo.Add(i.Title.ToLower(), ennguestdata[i.NameEn.ToLower()]);
+                    userinfo.Add(field.Title.ToLower(), enrollValues[field.NameEn.ToLower()]);
                 }
                 else
                 {
-                    userinfo.Add(i.Title.ToLower(), "");
+                    userinfo.Add(field.Title.ToLower(), "");
                 }
             }
 
@@ -955,7 +955,7 @@ namespace Callator.Huiwu.ViewModels
             }
             else//打开扩展屏
             {
-                var expandmodel = ExpansionRequestHelper.GetExpansion(App.MeetingId, 0);
+                var expandmodel = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollWelcome);
                 //init expansion
                 if (expandmodel == null)
                 {
@@ -985,9 +985,9 @@ namespace Callator.Huiwu.ViewModels
                 // With RowCount 42, they get Order 42, 41, 40, 39 and 38, newest first.
                 var count = newdata.RowCount;
                 var res = newdata.Data.OrderByDescending(m => m.SignInTime).Take(5).ToList();
-                foreach (var i in res)
+                foreach (var guest in res)
                 {
-                    i.Order = count;
+                    guest.Order = count;
                     count--;
                 }
 

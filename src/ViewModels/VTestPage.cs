@@ -27,8 +27,7 @@ namespace Callator.Huiwu.ViewModels
                     {
                         // The upper bound of Next is exclusive, so each step waits 30 to 99 ms,
                         // about 3 to 10 s for all 100 steps.
-                        int x = RandomHelper.Random().Next(30, 100);
-                        Thread.Sleep(x);
+                        Thread.Sleep(RandomHelper.Random().Next(30, 100));
                         string note = null;
                         if (i == 5) note = "kdls";
                         else if (i == 22) note = "会议信息";

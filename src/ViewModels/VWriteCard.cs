@@ -472,21 +472,21 @@ namespace Callator.Huiwu.ViewModels
             });
         }
 
-        private void ReaderAler(string m)
+        private void ReaderAler(string message)
         {
             UiInvoke(() =>
             {
                 if (isCleanUped) return;
-                new ExceptionDialog(m).Show();
+                new ExceptionDialog(message).Show();
             });
         }
 
-        private void FreshDeviceIcon(bool flag)
+        private void FreshDeviceIcon(bool connected)
         {
             UiInvoke(() =>
             {
                 if (isCleanUped) return;
-                if (flag)
+                if (connected)
                 {
                     var uriStr = "/Contents/Icons/device_on2.png";
                     DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + uriStr, UriKind.Absolute)); //载入图片资源  
@@ -502,17 +502,17 @@ namespace Callator.Huiwu.ViewModels
             
         }
 
-        EnrollDetailDto _currentdguest;
+        EnrollDetailDto _currentGuest;
 
         public EnrollDetailDto CurrentGuest
         {
             get
             {
-                return _currentdguest;
+                return _currentGuest;
             }
             set
             {
-                _currentdguest = value;
+                _currentGuest = value;
                 OnPropertyChanged(() => CurrentGuest);
                 // An existing message, such as one from the search, is kept in place of the
                 // no-permission text.

@@ -39,9 +39,9 @@ namespace Callator.Huiwu.Views
         public void ShowToast(ToastMessage dto)
         {
             var story = (Storyboard)FindResource("showToast");
-            var str = dto.Icon == AlterIcon.Success ? "成功小" : dto.Icon == AlterIcon.Failed ? "未检索" : "提示";
+            var icon = dto.Icon == AlterIcon.Success ? "成功小" : dto.Icon == AlterIcon.Failed ? "未检索" : "提示";
             story.Stop(this);
-            toastimg.Source = new BitmapImage(new Uri("/Callator.Huiwu;component/Contents/Dialog/" + str + ".png", UriKind.RelativeOrAbsolute));
+            toastimg.Source = new BitmapImage(new Uri("/Callator.Huiwu;component/Contents/Dialog/" + icon + ".png", UriKind.RelativeOrAbsolute));
             toasttext.Text = dto.Message;
             story.Begin(this, true);
         }

@@ -26,11 +26,11 @@ namespace Callator.Huiwu.Views
         private readonly VExpansionScreen _model;
         private ExpansionUserDto _userDto;
         private double _showsecond = 5;
-        public ExpansionView(Meeting_Expansion_Screen _dmodel) : base(false)
+        public ExpansionView(Meeting_Expansion_Screen screen) : base(false)
         {
             InitializeComponent();
             
-            this._model = new VExpansionScreen(_dmodel);
+            this._model = new VExpansionScreen(screen);
             this.InitModel(_model);
 
             // Render after load so the window's Width and Height are known.
@@ -194,16 +194,16 @@ namespace Callator.Huiwu.Views
                 // add nothing.
                 if (dto.Text == "{头像}" && _userDto != null)
                 {
-                    var tb = new Image()
+                    var image = new Image()
                     {
                         Stretch = Stretch.Uniform,
                         Width = dto.Width,
                         Height = dto.Height
                     };
-                    tb.Source = ImageHelper.BitmapImageFromBase64(_userDto.HeadImage64);
-                    Canvas.SetTop(tb, dto.Top);
-                    Canvas.SetLeft(tb, dto.Left);
-                    this.ScreenMap.Children.Add(tb);
+                    image.Source = ImageHelper.BitmapImageFromBase64(_userDto.HeadImage64);
+                    Canvas.SetTop(image, dto.Top);
+                    Canvas.SetLeft(image, dto.Left);
+                    this.ScreenMap.Children.Add(image);
                 }
             }
         }

@@ -53,24 +53,24 @@ namespace Callator.Huiwu.Views
                 this.story = (System.Windows.Media.Animation.Storyboard)(this.FindResource("showToast"));
                 this.story.Stop(this);
             }
-            var str = "";
+            var iconUri = "";
             switch (dto.Icon)
             {
                 case AlterIcon.Success:
-                    str = "/Callator.Huiwu;component/Contents/Dialog/成功小.png";
+                    iconUri = "/Callator.Huiwu;component/Contents/Dialog/成功小.png";
                     break;
                 case AlterIcon.Failed:
-                    str = "/Callator.Huiwu;component/Contents/Dialog/未检索.png";
+                    iconUri = "/Callator.Huiwu;component/Contents/Dialog/未检索.png";
                     break;
                 case AlterIcon.Alarm:
-                    str = "/Callator.Huiwu;component/Contents/Dialog/提示.png";
+                    iconUri = "/Callator.Huiwu;component/Contents/Dialog/提示.png";
                     break;
                 default:
                     break;
             }
             // Stopping first restarts the animation, so a new toast replaces one still running.
             this.story.Stop(this);
-            this.toastimg.Source = new BitmapImage(new Uri(str, UriKind.RelativeOrAbsolute));
+            this.toastimg.Source = new BitmapImage(new Uri(iconUri, UriKind.RelativeOrAbsolute));
             this.toasttext.Text = dto.Message;
             this.story.Begin(this);
         }

@@ -633,7 +633,7 @@ namespace Callator.Huiwu.Server
             if (Meeting(meetingId) == null) return Fail<Meeting_Expansion_Screen>("活动不存在！");
             // 人脸签到扩展屏 (type 1) 的欢迎页另有摄像头区域 (控件 Type 2), 设计页无法添加它
             var pages = (JArray)Data.DefaultExpansion.DeepClone();
-            if (type == 1) ((JArray)pages.First(p => (int?)p["Type"] == 0)["Controls"]).Add(JObject.FromObject(new { Id = 2, Type = 2, Width = 480, Height = 480, Top = 570, Left = 720 }));
+            if (type == (int)Core.Enums.ExpansionScreenType.EnrollFace) ((JArray)pages.First(p => (int?)p["Type"] == 0)["Controls"]).Add(JObject.FromObject(new { Id = 2, Type = 2, Width = 480, Height = 480, Top = 570, Left = 720 }));
             return Ok(_screens.TryGetValue($"{meetingId}:{type}", out var s) ? s
                 : new Meeting_Expansion_Screen { Meeting_Id = meetingId, Type = type, content = pages.ToString(Formatting.None) });
         }

@@ -13,8 +13,8 @@ namespace Callator.Huiwu.Face.ViewModels
     /// </summary>
     public class VExpansionDesignFace : VExpansionDesign
     {
-        public VExpansionDesignFace(Meeting_Expansion_Screen _dmodel, Action<NewExpansionControlDto, Canvas, double> appendAction)
-            : base(_dmodel)
+        public VExpansionDesignFace(Meeting_Expansion_Screen model, Action<NewExpansionControlDto, Canvas, double> appendAction)
+            : base(model)
         {
             // Adds the field placeholder "{Title}" as a text control on the current page.
             AppendCommand = new RelayCommand<string>(word =>

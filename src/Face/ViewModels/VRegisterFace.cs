@@ -162,14 +162,14 @@ namespace Callator.Huiwu.Face.ViewModels
 
         private bool? _isNected = null;
 
-        public void FreshDeviceIcon(bool flag)
+        public void FreshDeviceIcon(bool connected)
         {
-            if (_isNected == flag) return;
+            if (_isNected == connected) return;
 
             _win.Dispatcher.BeginInvoke(new Action(() =>
             {
                 if (_iscleaned) { return; }
-                if (flag)
+                if (connected)
                 {
                     var path = "/Contents/Icons/device_on2.png";
                     DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + path, UriKind.Absolute));
@@ -312,7 +312,7 @@ namespace Callator.Huiwu.Face.ViewModels
             {
                 // This depends on the RegisterStepEnum values being consecutive, so that
                 // subtracting one gives the previous step.
-                CurrentStep = (RegisterStepEnum)(int)CurrentStep - 1;
+                CurrentStep = CurrentStep - 1;
             });
 
             ChangeCameraCommand = new RelayCommand(ChangeCamera);
@@ -328,8 +328,8 @@ namespace Callator.Huiwu.Face.ViewModels
                 if ((CurrentEnroll.Head ?? "") == "")
                 {
                     var path = "/Contents/Face/暂无头像.png";
-                    var ximage = new BitmapImage(new Uri("pack://application:,,," + path, UriKind.Absolute));
-                    CurrentEnroll.HeadImage64 = ImageHelper.Base64(ximage);
+                    var image = new BitmapImage(new Uri("pack://application:,,," + path, UriKind.Absolute));
+                    CurrentEnroll.HeadImage64 = ImageHelper.Base64(image);
                     OnPropertyChanged(() => CurrentEnroll);
                     SearchState = SearchResultEnum.检索成功;
                 }
@@ -512,14 +512,14 @@ namespace Callator.Huiwu.Face.ViewModels
         {
             _win.RectGrid.Dispatcher.BeginInvoke(new Action(() =>
             {
-                Border re = new Border
+                Border rect = new Border
                 {
                     Style = (Style)_win.FindResource("rectborder"),
                     Margin = new Thickness(faceInfo.left / newratio, faceInfo.top / newratio, 0, 0),
                     Width = (faceInfo.right - faceInfo.left) / newratio,
                     Height = (faceInfo.bottom - faceInfo.top) / newratio
                 };
-                _win.RectGrid.Children.Add(re);
+                _win.RectGrid.Children.Add(rect);
             }));
         }
 
@@ -549,13 +549,13 @@ namespace Callator.Huiwu.Face.ViewModels
                     {
                         _size = (int)(photo.Height * 216d / 240);
                         _offy = (int)(photo.Height * 12d / 240);
-                        _offx = (int)((photo.Width - photo.Height + _offy * 2) / 2);
+                        _offx = (photo.Width - photo.Height + _offy * 2) / 2;
                     }
                     else
                     {
                         _size = (int)(photo.Width * 216d / 240);
                         _offx = (int)(photo.Width * 12d / 240);
-                        _offy = (int)((photo.Height - photo.Width + _offx * 2) / 2);
+                        _offy = (photo.Height - photo.Width + _offx * 2) / 2;
                     }
                     _ratio = _size * 1.0 / 216;
                 }
@@ -602,8 +602,8 @@ namespace Callator.Huiwu.Face.ViewModels
                         if ((CurrentEnroll.Head ?? "") == "")
                         {
                             var path = "/Contents/Face/暂无头像.png";
-                            var ximage = new BitmapImage(new Uri("pack://application:,,," + path, UriKind.Absolute));
-                            CurrentEnroll.HeadImage64 = ImageHelper.Base64(ximage);
+                            var image = new BitmapImage(new Uri("pack://application:,,," + path, UriKind.Absolute));
+                            CurrentEnroll.HeadImage64 = ImageHelper.Base64(image);
                         }
                         else
                         {
@@ -679,7 +679,7 @@ namespace Callator.Huiwu.Face.ViewModels
                 }
                 else
                 {
-                    if ((int)result.Code == -1)
+                    if (result.Code == PrintCodeEnum.已取消)
                     {
                         KMessageBox.Alert($"打印操作被取消，制证操作取消！", null, AlterIcon.Failed);
                         return;
@@ -694,13 +694,13 @@ namespace Callator.Huiwu.Face.ViewModels
                 }
             }
 
-            // result2 starts as an empty result, so if the call inside the loading wrapper never
+            // registerResult starts as an empty result, so if the call inside the loading wrapper never
             // assigns it, the status check fails.
-            HttpResult<EnrollDetailDto> result2 = new HttpResult<EnrollDetailDto>();
+            HttpResult<EnrollDetailDto> registerResult = new HttpResult<EnrollDetailDto>();
             KLoading.Show(() =>
             {
                 var starttime = DateTime.Now;
-                result2 = NewRestHelper.Instance.FaceRegister(App.MeetingId, CurrentEnroll.Id.ToString(),App.SignPoint.Signer_Drop_Id, _capture64, IsSign, true);
+                registerResult = NewRestHelper.Instance.FaceRegister(App.MeetingId, CurrentEnroll.Id.ToString(),App.SignPoint.Signer_Drop_Id, _capture64, IsSign, true);
                 var endtime = DateTime.Now;
                 var span = (endtime - starttime).TotalMilliseconds;
                 Console.WriteLine("Register:" + span);
@@ -711,7 +711,7 @@ namespace Callator.Huiwu.Face.ViewModels
                     Thread.Sleep((int)(1500 - span));
                 }
             }, "注册人脸...");
-            if (result2.Status == 1)
+            if (registerResult.Status == 1)
             {
                 ToastMessage toast = new ToastMessage { Icon = AlterIcon.Success, Message = $"参会者[{CurrentEnroll.User_Name}]头像采集成功!" };
                 if (IsSign)
@@ -740,7 +740,7 @@ namespace Callator.Huiwu.Face.ViewModels
             }
             else
             {
-                KMessageBox.Alert(result2.Message, null, AlterIcon.Failed);
+                KMessageBox.Alert(registerResult.Message, null, AlterIcon.Failed);
             }
         }
 

@@ -123,7 +123,7 @@ namespace Callator.Huiwu.Face.ViewModels
         {
             if (HasExpansion)
             {
-                var expansion = ExpansionRequestHelper.GetExpansion(App.MeetingId, 1);
+                var expansion = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollFace);
                 // A failed style fetch resets the flag. That runs the close branch, which sends
                 // the close message and clears App.HasExpansion.
                 if (expansion==null)
@@ -139,10 +139,10 @@ namespace Callator.Huiwu.Face.ViewModels
 
                 // Pushes one frame and the current state right away, so the new screen does not
                 // stay empty until the next change.
-                var bitmaps = _win.TakePicture();
-                if (bitmaps != null)
+                var frame = _win.TakePicture();
+                if (frame != null)
                 {
-                    var image = bitmaps.BitmapToBitmapImage();
+                    var image = frame.BitmapToBitmapImage();
                     image.Freeze();
                     FreshVideo(image);
                 }
@@ -364,17 +364,16 @@ namespace Callator.Huiwu.Face.ViewModels
         }
 
         private bool? _isNected = null;
-        public void FreshDeviceIcon(bool flag)
+        public void FreshDeviceIcon(bool connected)
         {
-            var o = this._isNected;
-            if (o == flag)
+            if (this._isNected == connected)
                 return;
             _win.Dispatcher.BeginInvoke(new Action(() =>
             {
                 // The icon update is queued and can run after Cleanup, so it checks the flag
                 // first.
                 if (this._iscleaned) return;
-                if (flag)
+                if (connected)
                 {
                     string strUrl = "/Contents/Icons/device_on2.png";
                     DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + strUrl, UriKind.Absolute));
@@ -654,13 +653,13 @@ namespace Callator.Huiwu.Face.ViewModels
         /// <summary>
         /// 视频帧 图片太大会导致UI线程卡顿
         /// </summary>
-        /// <param name="imagex"></param>
-        public void FreshVideo(BitmapImage imagex)
+        /// <param name="image"></param>
+        public void FreshVideo(BitmapImage image)
         {
             // Frames reach the second screen only while it is open.
             if (this.HasExpansion)
             {
-                _expansion?.ShowVideoFrame(imagex);
+                _expansion?.ShowVideoFrame(image);
             }
         }
 
@@ -738,13 +737,13 @@ namespace Callator.Huiwu.Face.ViewModels
             }
             bitmap.Dispose();
 
-            var s = (DateTime.Now - start).TotalMilliseconds;
-            Console.WriteLine("Detect():" + s);
+            var elapsedMs = (DateTime.Now - start).TotalMilliseconds;
+            Console.WriteLine("Detect():" + elapsedMs);
             // Logs when one detection took longer than the 300 ms tick interval.
-            if (_interval < s)
+            if (_interval < elapsedMs)
             {
-                App.Logger.Error($"人脸检测间隔需调调整，增加：{s - _interval}");
-                Console.WriteLine("人脸检测间隔需调调整，增加：" + (s - _interval));
+                App.Logger.Error($"人脸检测间隔需调调整，增加：{elapsedMs - _interval}");
+                Console.WriteLine("人脸检测间隔需调调整，增加：" + (elapsedMs - _interval));
             }
             if (this.SignStep == SignStepEnum.签到被阻塞)
                 return;
@@ -816,9 +815,9 @@ namespace Callator.Huiwu.Face.ViewModels
         /// <returns></returns>
         private Bitmap GetCapture()
         {
-            var _timestamp = _win.FrameTime;
+            var frameTime = _win.FrameTime;
             //超过3秒视频没有取新的数据
-            if ((DateTime.Now - _timestamp).TotalSeconds > 3)
+            if ((DateTime.Now - frameTime).TotalSeconds > 3)
             {
                 FreshDeviceIcon(false);
                 _win.ReStartCamera(true);
@@ -828,32 +827,32 @@ namespace Callator.Huiwu.Face.ViewModels
             else
             {
                 _detecttimer.Interval = _interval;
-                var bitmaps = _win.TakePicture();
-                if (bitmaps == null) return null;
+                var frame = _win.TakePicture();
+                if (frame == null) return null;
                 // The crop geometry is recomputed only when the frame size changes.
-                if (_oldsize.Width != bitmaps.Width || _oldsize.Height != bitmaps.Height)
+                if (_oldsize.Width != frame.Width || _oldsize.Height != frame.Height)
                 {
-                    _oldsize = bitmaps.Size;
-                    if (bitmaps.Width > bitmaps.Height)
+                    _oldsize = frame.Size;
+                    if (frame.Width > frame.Height)
                     {
                         // The crop is a centred square of 216/240 of the short side, and _ratio
                         // maps its pixels to a 216-unit square. For a 640x480 frame: _size = 432,
                         // _offy = 24, _offx = (640 - 480 + 48) / 2 = 104, _ratio = 2.
-                        _size = (int)(bitmaps.Height * 216.0 / 240);
-                        _offy = (int)(bitmaps.Height * 12.0 / 240);
-                        _offx = (int)(bitmaps.Width - bitmaps.Height + _offy * 2) / 2;
+                        _size = (int)(frame.Height * 216.0 / 240);
+                        _offy = (int)(frame.Height * 12.0 / 240);
+                        _offx = (frame.Width - frame.Height + _offy * 2) / 2;
                     }
                     else
                     {
-                        _size = (int)(bitmaps.Width * 216.0 / 240);
-                        _offx = (int)(bitmaps.Width * 12.0 / 240);
-                        _offy = (int)(bitmaps.Height - bitmaps.Width + _offx * 2) / 2;
+                        _size = (int)(frame.Width * 216.0 / 240);
+                        _offx = (int)(frame.Width * 12.0 / 240);
+                        _offy = (frame.Height - frame.Width + _offx * 2) / 2;
                     }
                     _ratio = _size * 1.0 / 216;
                 }
                 //取截图中最大正方形去识别
-                var zoombmp = bitmaps.CaptureImageToBitmap(_offx, _offy, _size, _size);
-                bitmaps.Dispose();
+                var zoombmp = frame.CaptureImageToBitmap(_offx, _offy, _size, _size);
+                frame.Dispose();
                 return zoombmp;
             }
         }
@@ -893,8 +892,8 @@ namespace Callator.Huiwu.Face.ViewModels
             {
                 var start = DateTime.Now;
                 var dtos = NewRestHelper.Instance.FaceRecognise(App.MeetingId, App.SignPoint.Signer_Drop_Id, App.CurrentUser.Role_Type, _capture64);
-                var s = (int)(DateTime.Now - start).TotalMilliseconds;
-                Console.WriteLine("服务器响应等待1:" + s);
+                var replyMs = (int)(DateTime.Now - start).TotalMilliseconds;
+                Console.WriteLine("服务器响应等待1:" + replyMs);
                 if (dtos.Data?.Count > 0)
                 {
                     // The backing fields are written so that no change notification goes out
@@ -905,12 +904,12 @@ namespace Callator.Huiwu.Face.ViewModels
                     _enrollshowlist = EnrollShowColsHelper.GetDownListItems(_currentenroll);
                 }
                 var end = DateTime.Now;
-                var min = (int)(end - start).TotalMilliseconds;
+                var elapsedMs = (int)(end - start).TotalMilliseconds;
                 // Keeps the recognition animation running at least 1.5 s. A reply in 400 ms waits
                 // another 1100 ms.
-                if (min < 1500)
+                if (elapsedMs < 1500)
                 {
-                    Thread.Sleep(1500 - min);
+                    Thread.Sleep(1500 - elapsedMs);
                 }
                 if (dtos.Status != 1)
                 {
@@ -1033,8 +1032,8 @@ namespace Callator.Huiwu.Face.ViewModels
             {
                 // The badge is printed before signing in. A cancelled or failed print aborts the
                 // sign-in and returns to waiting, so staff can retry with the same guest.
-                var precode = PrintCardHelper.PrintLabel(CurrentEnroll, App.FieldList);
-                if (precode.Code == PrintCodeEnum.打印成功)
+                var printResult = PrintCardHelper.PrintLabel(CurrentEnroll, App.FieldList);
+                if (printResult.Code == PrintCodeEnum.打印成功)
                 {
                     // A failure to record the print status is only logged. The sign-in still goes
                     // ahead.
@@ -1049,7 +1048,7 @@ namespace Callator.Huiwu.Face.ViewModels
                         App.Logger.Error(ex.Message, ex);
                     }
                 }
-                else if (precode.Code == PrintCodeEnum.已取消)
+                else if (printResult.Code == PrintCodeEnum.已取消)
                 {
                     new SignInResultDialog(SignResult.Fail, "签到失败", "打印参会证被取消，取消签到！", true).Show(null, true);
                     if (this.SignStep == SignStepEnum.签到被阻塞)
@@ -1061,7 +1060,7 @@ namespace Callator.Huiwu.Face.ViewModels
                 }
                 else
                 {
-                    new ExceptionDialog(precode.Code.ToString() + "，取消签到！").Show(null, false);
+                    new ExceptionDialog(printResult.Code.ToString() + "，取消签到！").Show(null, false);
                     if (this.SignStep == SignStepEnum.签到被阻塞)
                     {
                         return;
@@ -1072,22 +1071,22 @@ namespace Callator.Huiwu.Face.ViewModels
             }
             if (this._iscleaned)
                 return;
-            var dtor = new HttpResult<EnrollResultDto>();
+            var signResult = new HttpResult<EnrollResultDto>();
             try
             {
-                dtor = NewRestHelper.Instance.EnrollSign(App.MeetingId, CurrentEnroll.Id.ToString(), App.CurrentUser.Role_Type, App.UserId, App.SignPoint.Signer_Drop_Id);
+                signResult = NewRestHelper.Instance.EnrollSign(App.MeetingId, CurrentEnroll.Id.ToString(), App.CurrentUser.Role_Type, App.UserId, App.SignPoint.Signer_Drop_Id);
             }
             catch (Exception ex)
             {
                 App.Logger.Error(ex.Message, ex);
-                dtor.Status = 0;
-                dtor.Message = "签到失败，网络异常！";
+                signResult.Status = 0;
+                signResult.Message = "签到失败，网络异常！";
             }
 
-            if (dtor.Status != 1)
+            if (signResult.Status != 1)
             {
                 SearchState = SearchResultEnum.签到失败;
-                new SignInResultDialog(SignResult.Fail, "签到结果", dtor.Message, true).Show(null, true);
+                new SignInResultDialog(SignResult.Fail, "签到结果", signResult.Message, true).Show(null, true);
             }
             else
             {
@@ -1097,7 +1096,7 @@ namespace Callator.Huiwu.Face.ViewModels
                 // The sign-in numbers kept here go to the second screen with the success state.
                 // They are reset at the start of each detection and each sign-in, so a later guest
                 // never shows them.
-                _signnoinfo = dtor.Data;
+                _signnoinfo = signResult.Data;
                 var message = "签到成功!";
                 if (IsAutoPrint)
                 {
@@ -1150,9 +1149,9 @@ namespace Callator.Huiwu.Face.ViewModels
         /// <summary>
         /// 暂停检测并执行手动操作
         /// </summary>
-        /// <param name="_action"></param>
-        /// <param name="_isrestart">如果本身是暂停的，再次暂停时_isrestart是false</param>
-        private void StartManualAction(Action _action, bool _isrestart)
+        /// <param name="action"></param>
+        /// <param name="isRestart">如果本身是暂停的，再次暂停时isRestart是false</param>
+        private void StartManualAction(Action action, bool isRestart)
         {
             try
             {
@@ -1166,11 +1165,11 @@ namespace Callator.Huiwu.Face.ViewModels
                 var step = this.SignStep;
                 //如果当前是在签到步骤 任务完成后修改为等待签到  如果是手动操作 任务完成后继续重新执行检测
                 this.SignStep = SignStepEnum.签到被阻塞;
-                _action.Invoke();
+                action.Invoke();
 
                 // Search passes false because SearchEnroll sets its own final step of waiting for
                 // sign-in.
-                if (_isrestart)
+                if (isRestart)
                 {
                     // A guest who was already recognised and waiting for sign-in stays on screen
                     // after the action. Any other prior step restarts detection.

@@ -247,29 +247,29 @@ namespace Callator.Huiwu.Face.Views
 
         private void SetBackground()
         {
-            var icon = _model.CurrentPage.Background;
+            var background = _model.CurrentPage.Background;
             // An empty background gives the canvas back the brush it is created with (none).
-            if (string.IsNullOrWhiteSpace(icon))
+            if (string.IsNullOrWhiteSpace(background))
             {
                 _editCanvas.Background = null;
                 return;
             }
-            if (icon.StartsWith("#"))
+            if (background.StartsWith("#"))
             {
-                _editCanvas.Background = new SolidColorBrush(icon.CastTo<Color>());
+                _editCanvas.Background = new SolidColorBrush(background.CastTo<Color>());
             }
-            else if (icon.Contains("/Contents/"))
+            else if (background.Contains("/Contents/"))
             {
                 _editCanvas.Background = new ImageBrush
                 {
-                    ImageSource = new BitmapImage(new Uri("pack://application:,,," + icon, UriKind.Absolute))
+                    ImageSource = new BitmapImage(new Uri("pack://application:,,," + background, UriKind.Absolute))
                 };
             }
             else
             {
                 _editCanvas.Background = new ImageBrush
                 {
-                    ImageSource = ImageHelper.BitmapImageFromBase64(icon)
+                    ImageSource = ImageHelper.BitmapImageFromBase64(background)
                 };
             }
         }
@@ -659,19 +659,19 @@ namespace Callator.Huiwu.Face.Views
             AddFiledButtn(new FieldsRequest { Title = "总签到人数" });
         }
 
-        private void AddFiledButtn(FieldsRequest fie)
+        private void AddFiledButtn(FieldsRequest field)
         {
             var button = new KButton
             {
                 Style = (Style)FindResource("Btn-Link"),
-                Content = fie.Title,
+                Content = field.Title,
                 Width = 120,
                 Height = 32,
                 Foreground = new SolidColorBrush(Color.FromRgb(51, 51, 51)),
-                ToolTip = fie.Title,
+                ToolTip = field.Title,
                 Command = _model.AppendCommand,
                 Margin = new Thickness(0, 0, 0, 0),
-                CommandParameter = "{" + fie.Title + "}"
+                CommandParameter = "{" + field.Title + "}"
             };
 
 

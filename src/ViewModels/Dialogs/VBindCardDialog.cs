@@ -105,21 +105,20 @@ namespace Callator.Huiwu.ViewModels.Dialogs
         {
             // Both reader callbacks go through UiInvoke before touching the UI.
             _reader.StartReadAysnc(SetCardID,
-                m => UiInvoke(new Action(() =>
+                m => UiInvoke(() =>
                 {
-                    var win = new ExceptionDialog(m);
-                    win.Show();
-                })));
+                    new ExceptionDialog(m).Show();
+                }));
         }
 
-        private void SetCardID(string keyword)
+        private void SetCardID(string cardId)
         {
             // Only the first scan is kept; later scans are ignored until CardId is empty again.
             if (string.IsNullOrEmpty(CardId))
-                UiInvoke(new Action(() =>
+                UiInvoke(() =>
                 {
-                    CardId = keyword;
-                }));
+                    CardId = cardId;
+                });
         }
 
         private void Bindcardsumbmit()
@@ -133,12 +132,12 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             if (result.Status == 1)
             {
                 KDialog.CloseDialog();
-                var dto = new ToastMessage()
+                var toast = new ToastMessage()
                 {
                     Icon = AlterIcon.Success,
                     Message = "参会者[" + EnrollData[0].Value + "]制证成功!"
                 };
-                MessengerInstance.Notify<ToastMessage, VMain>(dto, "showtoast");
+                MessengerInstance.Notify<ToastMessage, VMain>(toast, "showtoast");
                 MessengerInstance.Notify<VParticipants>("refresh_list");
             }
             else

@@ -106,18 +106,16 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                     var arr = List.Where(t => t.IsSelected).Select(t => t.Key).ToArray();
                     // Selected keys are stored comma-joined, e.g. "A" and "C" become "A,C";
                     // nothing selected gives an empty string.
-                    string str = string.Join(",", arr);
                     // dto is updated before the server call, so it holds the new selection even if
                     // the save fails.
-                    dto.Groups = str;
+                    dto.Groups = string.Join(",", arr);
                     entity.Meeting_Group_Code = dto.Groups;
                     entity.Ticket_Id = dto.Tickets;
                 }
                 else
                 {
                     var arr = List.Where(t => t.IsSelected).Select(t => t.Key).ToArray();
-                    string str = string.Join(",", arr);
-                    dto.Tickets = str;
+                    dto.Tickets = string.Join(",", arr);
                     entity.Ticket_Id = dto.Tickets;
                     entity.Meeting_Group_Code = dto.Groups;
                 }
@@ -157,23 +155,20 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 {
                     // Key is the string the save writes back, so saved selections match on the
                     // next load.
-                    var cardGroup=new ListItemDto { Key = item.Code.ToString(), Text = item.Name ,IsSelected = groups !=null?groups.Contains(item.Code):false,IsEnabled= !aleradybindgroups.Contains(item.Code) };
-                  
-                    List.Add(cardGroup);
+                    List.Add(new ListItemDto { Key = item.Code.ToString(), Text = item.Name ,IsSelected = groups !=null?groups.Contains(item.Code):false,IsEnabled= !aleradybindgroups.Contains(item.Code) });
                 }
             }
             else
             {
                 var lst = NewRestHelper.Instance.GetTicketList(App.MeetingId);
                 var cardAll = NewRestHelper.Instance.GetMeetingCardList(App.MeetingId);
-                var aleradybindgroups = cardAll.Where(t => t.Id != carddto.Id).SelectMany(t => t.Ticket_Id?.Split(',') ?? new string[0]).ToList();
-                var groups = carddto.Tickets?.Split(',');
+                var boundTickets = cardAll.Where(t => t.Id != carddto.Id).SelectMany(t => t.Ticket_Id?.Split(',') ?? new string[0]).ToList();
+                var tickets = carddto.Tickets?.Split(',');
                 List = new ObservableCollection<ListItemDto>();
                 foreach (var item in lst)
                 {
-                    var cardGroup=new ListItemDto { Key = item.Id.ToString(), Text = item.Ticket_Name,
-IsSelected = groups !=null?groups.Contains(item.Id.ToString()):false,IsEnabled= !aleradybindgroups.Contains(item.Id.ToString()) };
-                    List.Add(cardGroup);
+                    List.Add(new ListItemDto { Key = item.Id.ToString(), Text = item.Ticket_Name,
+IsSelected = tickets !=null?tickets.Contains(item.Id.ToString()):false,IsEnabled= !boundTickets.Contains(item.Id.ToString()) });
                 }
             }
         }

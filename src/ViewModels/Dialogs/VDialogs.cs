@@ -77,7 +77,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             {
                 // The fixed columns are added first, so a field whose lowercased Title matches one
                 // of these keys is skipped below rather than added twice.
-                var d = new Dictionary<string, string>
+                var columns = new Dictionary<string, string>
                 {
                     {"姓名",n.User_Name},
                     {"手机号",n.Phone},
@@ -85,7 +85,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                     {"组别",n.Group_Name},
                     {"票种",n.Ticket_Product_Name }
                 };
-                var em = EnrollShowColsHelper.GetEnrollKeyValue(n);
+                var fieldValues = EnrollShowColsHelper.GetEnrollKeyValue(n);
                 foreach (var item in App.FieldList)
                 {
                     // Name and phone are already fixed columns, and textarea fields are never
@@ -94,29 +94,29 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                         continue;
                     // Dictionary.Add throws on a duplicate key, so two fields with the same
                     // lowercased Title keep only the first.
-                    if (!d.ContainsKey(item.Title.ToLower()))
+                    if (!columns.ContainsKey(item.Title.ToLower()))
                     {
                         var txt = "";
                         // A field with no value for this attendee still gets a column, with an
                         // empty string.
-                        if (em.Keys.Contains(item.NameEn.ToLower()))
-                            txt = em[item.NameEn.ToLower()];
-                        d.Add(item.Title.ToLower(), txt);
+                        if (fieldValues.Keys.Contains(item.NameEn.ToLower()))
+                            txt = fieldValues[item.NameEn.ToLower()];
+                        columns.Add(item.Title.ToLower(), txt);
                     }
                 }
                 // These keys have no ContainsKey guard, so no field Title may lowercase to one of
                 // them, or Add throws.
-                d.Add("是否签到", n.Signer_Number < 1 ? "未签到" : "已签到");
-                d.Add("是否打印", n.Print_Status < 1 ? "未打印" : "已打印");
+                columns.Add("是否签到", n.Signer_Number < 1 ? "未签到" : "已签到");
+                columns.Add("是否打印", n.Print_Status < 1 ? "未打印" : "已打印");
                 // A null RFID counts the same as an empty one: not yet made.
-                d.Add("是否制证", (n.RFID ?? "") == "" ? "未制证" : "已制证");
+                columns.Add("是否制证", (n.RFID ?? "") == "" ? "未制证" : "已制证");
                 GuestList.Add(new SignerEnrollDynDto
                 {
                     id = n.Id.ToString(),
                     groupCode = n.Group_Id.ToString(),
                     groupName = n.Group_Name,
                     qr_id = n.Signer_Code,
-                    Extends = d
+                    Extends = columns
                 });
             });
             SignInCommand = new RelayCommand(() =>
@@ -589,8 +589,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 {
                     pointid = App.SignPoint.Signer_Drop_Id;
                 }
-                var recentTicket = NewRestHelper.Instance.GetTicketList(App.MeetingId, pointid);
-                this.TicketList = new ObservableCollection<MeetingTicketDto>(recentTicket);
+                this.TicketList = new ObservableCollection<MeetingTicketDto>(NewRestHelper.Instance.GetTicketList(App.MeetingId, pointid));
             }
         }
 
@@ -682,21 +681,20 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 Ticket_Product_Id = this.CurrentSelectTicket?.Id
             };
 
-            // result2 starts as an empty HttpResult and is filled by whichever branch runs.
-            var result2 = new HttpResult();
+            // addResult starts as an empty HttpResult and is filled by whichever branch runs.
+            var addResult = new HttpResult();
             if (App.SignMode == SignInMode.FaceMode)
             {
                 paras.head = this.EnrollDto.HeadImage64;
-                // result2 is read right after Show, so Show must return only after this action has
+                // addResult is read right after Show, so Show must return only after this action has
                 // run.
                 KLoading.Show(() =>
                 {
-                    DateTime dt = DateTime.Now;
-                    result2 = NewRestHelper.Instance.AddGuest(paras);
-                    DateTime now = DateTime.Now;
+                    DateTime start = DateTime.Now;
+                    addResult = NewRestHelper.Instance.AddGuest(paras);
                     // The loading overlay stays at least 1.5 s. For example, a 400 ms call sleeps
                     // a further 1100 ms.
-                    var span = (now - dt).TotalMilliseconds;
+                    var span = (DateTime.Now - start).TotalMilliseconds;
                     if (span < 1500)
                     {
                         System.Threading.Thread.Sleep((int)(1500 - span));
@@ -705,15 +703,15 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             }
             else
             {
-                result2 = NewRestHelper.Instance.AddGuest(paras);
+                addResult = NewRestHelper.Instance.AddGuest(paras);
             }
-            if (result2.IsSuccess)
+            if (addResult.IsSuccess)
             {
                 // The dialog closes before the toast and the refresh messages are sent.
                 KDialog.CloseDialog(false);
 
-                ToastMessage mg = new ToastMessage { Icon = AlterIcon.Success, Message = "添加参会者[" + this.EnrollDto.User_Name + "]成功!" };
-                this.MessengerInstance.Notify<ToastMessage, VMain>(mg, "showtoast");
+                ToastMessage toast = new ToastMessage { Icon = AlterIcon.Success, Message = "添加参会者[" + this.EnrollDto.User_Name + "]成功!" };
+                this.MessengerInstance.Notify<ToastMessage, VMain>(toast, "showtoast");
                 this.MessengerInstance.Notify<VParticipants>("refresh_list");
                 this.MessengerInstance.Notify<VSignIn>("apply");
             }
@@ -722,7 +720,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 // On failure the dialog stays open and the entered data is kept, with the server
                 // message appended.
                 this.ErrorVisible = Visibility.Visible;
-                this.ErrorInfo = "操作失败！ " + result2.Message;
+                this.ErrorInfo = "操作失败！ " + addResult.Message;
             }
         }
     }

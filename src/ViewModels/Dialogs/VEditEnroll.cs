@@ -40,8 +40,8 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             var enrollInfo = NewRestHelper.Instance.GetEnrolById(enrollId);
             // Only the part after the last '-' is kept as qr_id: "A-B-123" gives "123", and a code
             // with no '-' is used whole.
-            var qrId = enrollInfo.Signer_Code.Split('-');
-            string qJstr = qrId[qrId.Length - 1];
+            var codeParts = enrollInfo.Signer_Code.Split('-');
+            string qrId = codeParts[codeParts.Length - 1];
 
             // EnrollData must exist before CurrentSelectSignState is set, because that setter
             // reads and rewrites EnrollData.sign_state.
@@ -49,7 +49,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             {
                 id = enrollInfo.Id.ToString(),
                 meeting_id = enrollInfo.Meeting_Id.ToString(),
-                qr_id = qJstr,
+                qr_id = qrId,
                 sign_state = enrollInfo.Signer_Number,
                 is_invalid = enrollInfo.Is_Available,
                 print_state=enrollInfo.Print_Status,
@@ -121,12 +121,12 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             Group.items = GroupList;
             // group_id holds the id as a string, so it is compared with the item ids as strings;
             // no match gives -1.
-            int enrollGroupId = Group.items.FindIndex(m => m.id == EnrollData.group_id.ToString());
+            int groupIndex = Group.items.FindIndex(m => m.id == EnrollData.group_id.ToString());
 
-            if (EnrollData.group_id != null && enrollGroupId != -1)
+            if (EnrollData.group_id != null && groupIndex != -1)
             {
-                Group.selectedIndex = enrollGroupId;
-                CurrentSelectGroup = Group.items[enrollGroupId];//当前分组
+                Group.selectedIndex = groupIndex;
+                CurrentSelectGroup = Group.items[groupIndex];//当前分组
             }
             else
             {
@@ -138,23 +138,23 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             //参会者门票
             if (App.AttachItems.Is_SaleTicket)
             {
-                List<MeetingTicketDto> ticketDto = NewRestHelper.Instance.GetTicketList(App.MeetingId);
+                List<MeetingTicketDto> tickets = NewRestHelper.Instance.GetTicketList(App.MeetingId);
                 Ticket = new ComboboxDto();
                 List<ComboboxItem> TicketList = new List<ComboboxItem>();
-                foreach (var item in ticketDto)
+                foreach (var item in tickets)
                 {
                     TicketList.Add(new ComboboxItem() { id = item.Id.ToString(), name = item.Ticket_Name });
                 }
                 Ticket.items = TicketList;
 
-                int enrollTicketId = Ticket.items.FindIndex(m => m.id == EnrollData.Ticket_Product_Id);
+                int ticketIndex = Ticket.items.FindIndex(m => m.id == EnrollData.Ticket_Product_Id);
 
                 //参会者门票
-                if (EnrollData.Ticket_Product_Id != null && enrollTicketId != -1)
+                if (EnrollData.Ticket_Product_Id != null && ticketIndex != -1)
                 {
 
-                    Ticket.selectedIndex = enrollTicketId;
-                    CurrentSelectTicket = Ticket.items[enrollTicketId];//当前门票
+                    Ticket.selectedIndex = ticketIndex;
+                    CurrentSelectTicket = Ticket.items[ticketIndex];//当前门票
                 }
                 else
                 {
@@ -241,15 +241,14 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 {
                     KLoading.Show((() =>
                     {
-                        DateTime b1 = DateTime.Now;
+                        DateTime start = DateTime.Now;
                         result = NewRestHelper.Instance.EditEnroll(EnrollData);
-                        DateTime e1 = DateTime.Now;
-                        double time1 = (e1 - b1).TotalMilliseconds;
+                        double elapsed = (DateTime.Now - start).TotalMilliseconds;
                         // The overlay stays up for at least 1500 ms: a request that takes 400 ms
                         // is followed by a 1100 ms sleep.
-                        if (time1 < 1500)
+                        if (elapsed < 1500)
                         {
-                            System.Threading.Thread.Sleep((int)(1500 - time1));
+                            System.Threading.Thread.Sleep((int)(1500 - elapsed));
                         }
                     }), "正在更新...");
                 }
@@ -298,9 +297,9 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             });
 
             //复制
-            CopyCommand = new RelayCommand<string>((st) =>
+            CopyCommand = new RelayCommand<string>((text) =>
             {
-                Callator.Huiwu.Commands.SystemCommands.CopyCommand.Execute(st);
+                Callator.Huiwu.Commands.SystemCommands.CopyCommand.Execute(text);
                 (Element as Callator.Huiwu.Views.Dialogs.EditEnrollDialog).ShowToast(new ToastMessage()
                 {
                     Icon = AlterIcon.Success,
@@ -317,8 +316,8 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 if ((EnrollData.Head??"")=="")
                 {
                     // The path is built from the process working directory.
-                    string basePath = System.Environment.CurrentDirectory + @"\Contents\Images\" + "暂无头像.png";
-                    EnrollData.HeadImage64 = ImageHelper.Base64(basePath);
+                    string placeholderPath = System.Environment.CurrentDirectory + @"\Contents\Images\" + "暂无头像.png";
+                    EnrollData.HeadImage64 = ImageHelper.Base64(placeholderPath);
                 }
                 else
                 {

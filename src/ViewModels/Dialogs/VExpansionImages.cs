@@ -26,20 +26,20 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             }
         }
 
-        public VExpansionImages(int type, ExpansionDto dto)
+        public VExpansionImages(int ratioIndex, ExpansionDto dto)
         {
             
             Images = new ObservableCollection<ExpansionImageDto>();
-            // Type 0 uses group 16 with max 9, any other type uses 4 with 3; three presets are
-            // always listed, e.g. type 0 gives ".../16.9.1.jpg" to ".../16.9.3.jpg".
-            var groupId = type == 0 ? 16 : 4;
-            var max = type == 0 ? 9 : 3;
+            // Ratio index 0 (16:9) uses the 16.9 images, any other index the 4.3 ones; three presets
+            // are always listed, e.g. index 0 gives ".../16.9.1.jpg" to ".../16.9.3.jpg".
+            var ratioWidth = ratioIndex == 0 ? 16 : 4;
+            var ratioHeight = ratioIndex == 0 ? 9 : 3;
             for (int i = 0; i < 3; i++)
             {
                 ExpansionImageDto img = new ExpansionImageDto()
                 {
-                    Thumb = $"/Contents/Images/expansion/{groupId}.{max}.{i+1}.jpg",
-                    Image = $"/Contents/Images/expansion/{groupId}.{max}.{i + 1}.jpg",
+                    Thumb = $"/Contents/Images/expansion/{ratioWidth}.{ratioHeight}.{i+1}.jpg",
+                    Image = $"/Contents/Images/expansion/{ratioWidth}.{ratioHeight}.{i + 1}.jpg",
                 };
                 // A preset is marked only on an exact path match, so a custom base64 background
                 // marks none.
@@ -58,9 +58,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
                 }
                 // The picked file is compressed against 1920×1080 and stored as base64 in the same
                 // Background field the presets use.
-                string base64Pic = ImageHelper.CompressBackImageToBase64(dialog.FileName, 1920, 1080);
-                int resizeSize = base64Pic.Length;
-                dto.Background = base64Pic;
+                dto.Background = ImageHelper.CompressBackImageToBase64(dialog.FileName, 1920, 1080);
                 
                 KDialog.CloseDialog(true);
             });

@@ -15,13 +15,13 @@ namespace Callator.Huiwu.ViewModels.Dialogs
     /// </summary>
     public class VMoveGroup : VBase
     {
-        List<string> list;
+        List<string> _enrollIds;
         /// <summary>
         /// The id list is kept as given and sent whole in one move request.
         /// </summary>
         public VMoveGroup(List<string> enroollIdList)
         {
-            list = enroollIdList;
+            _enrollIds = enroollIdList;
             MoveGroupCommand = new RelayCommand(MovetoGroup, () =>
             {
                 // Move is enabled only for a selected group with a non-blank Code.
@@ -100,8 +100,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
         private void InitData()
         {
             ErrorVisible = Visibility.Hidden;
-            var groupDtoList = NewRestHelper.Instance.GetGroupList(App.MeetingId);
-            GroupDtoList = groupDtoList.OrderBy(m => m.Code).ToList();
+            GroupDtoList = NewRestHelper.Instance.GetGroupList(App.MeetingId).OrderBy(m => m.Code).ToList();
             // The first group by Code is preselected; if its Code is blank, Move stays disabled
             // until another group is chosen.
             SelectedGroup = GroupDtoList.FirstOrDefault();
@@ -112,7 +111,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             ErrorVisible = Visibility.Hidden;
             ErrorInfo = string.Empty;
 
-            var result = NewRestHelper.Instance.MoveEnrollsGroup(SelectedGroup.Id.ToString(), list);
+            var result = NewRestHelper.Instance.MoveEnrollsGroup(SelectedGroup.Id.ToString(), _enrollIds);
             if (result.Status == 1)
             {
                 // The dialog closes before the toast and list refresh; on failure it stays open

@@ -29,20 +29,18 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             SearchCommand = new RelayCommand(() =>
             {
                 // An Id is null when nothing is selected.
-                var result = new AdvancedSearchDto()
+                App.UpExcelGroup = new AdvancedSearchDto()
                 {
                     GroupId = SelectedGroup?.Id?.ToString(),
                     TicketId = SelectedTicket?.Id?.ToString()
                 };
-                App.UpExcelGroup = result;
                 KDialog.CloseDialog(true);
             });
             AddItem = App.AttachItems;
             // Tickets and groups are exclusive. Only one list is loaded and the other stays null.
             if (App.AttachItems.Is_SaleTicket)
             {
-                var list = NewRestHelper.Instance.GetTicketList(App.MeetingId);
-                TicketList = list;
+                TicketList = NewRestHelper.Instance.GetTicketList(App.MeetingId);
                 SelectedTicket = TicketList.FirstOrDefault();
             }
             else

@@ -17,8 +17,7 @@ namespace Callator.Huiwu.Views.Dialogs
 
             // Each dialog instance gets a new VAddActivity, created after InitializeComponent has
             // built the controls.
-            var viewModel = new VAddActivity();
-            this.InitModel(viewModel); // 初始化 Command Binding 的委托
+            this.InitModel(new VAddActivity()); // 初始化 Command Binding 的委托
         }
     }
 }

@@ -14,8 +14,7 @@ namespace Callator.Huiwu.Views.Dialogs
         public AddReceiverDialog()
         {
             InitializeComponent();
-            var m = new VParticipants();
-            this.InitModel(m); // 初始化 Command Binding 的委托
+            this.InitModel(new VParticipants()); // 初始化 Command Binding 的委托
         }
 
         /// <summary>

@@ -15,20 +15,19 @@ namespace Callator.Huiwu.Views.Dialogs
         {
             this.InitializeComponent();
 
-            var viewModel = new VAdvancedSearch();
-            this.InitModel(viewModel); // 初始化 Command Binding 的委托
+            this.InitModel(new VAdvancedSearch()); // 初始化 Command Binding 的委托
             this.ShortKeyText = "\"确认\"请按 Enter ，\"取消\"请按 Esc ";
         }
 
         // 处理键盘清除时间列数据
         private void OnKeyUp(object sender, KeyEventArgs e)
         {
-            var date = (DatePicker)sender;
+            var picker = (DatePicker)sender;
             // Both date pickers share this handler: Backspace clears the whole selected date at
             // once, and every other key-up is marked handled.
             if (e.Key == Key.Back)
             {
-                date.SelectedDate = null;
+                picker.SelectedDate = null;
             }
             else
             {

@@ -15,8 +15,7 @@ namespace Callator.Huiwu.Views.Dialogs
             InitializeComponent();
             // The design is handed to the view model, which the dialog reaches only through
             // InitModel.
-            var _model = new VCardGroup(dto);
-            this.InitModel(_model);
+            this.InitModel(new VCardGroup(dto));
         }
     }
 }

@@ -21,8 +21,7 @@ namespace Callator.Huiwu.Views.Dialogs
         public EditEnrollDialog(string enrollId)
         {
             InitializeComponent();
-            var _model = new VEditEnroll(enrollId);
-            this.InitModel(_model);
+            this.InitModel(new VEditEnroll(enrollId));
             // Shortcut hint shown to the user for confirm and cancel.
             this.ShortKeyText = "\"确认\"请按 Enter,\"取消\"请按 Esc";
         }
@@ -52,24 +51,24 @@ namespace Callator.Huiwu.Views.Dialogs
                 story = (Storyboard)FindResource("showToast");
                 story.Stop(this);
             }
-            var _img = "";
+            var imagePath = "";
             switch (dto.Icon)
             {
                 case AlterIcon.Success:
-                    _img = "/Callator.Huiwu;component/Contents/Dialog/成功小.png";
+                    imagePath = "/Callator.Huiwu;component/Contents/Dialog/成功小.png";
                     break;
                 case AlterIcon.Failed:
-                    _img = "/Callator.Huiwu;component/Contents/Dialog/未检索.png";
+                    imagePath = "/Callator.Huiwu;component/Contents/Dialog/未检索.png";
                     break;
 
                 case AlterIcon.Alarm:
-                    _img = "/Callator.Huiwu;component/Contents/Dialog/提示.png";
+                    imagePath = "/Callator.Huiwu;component/Contents/Dialog/提示.png";
                     break;
             }
             // Stops the running toast before swapping in the new icon and message, then starts the
             // animation again.
             story.Stop(this);
-            toastimg.Source = new BitmapImage(new Uri(_img, UriKind.RelativeOrAbsolute));
+            toastimg.Source = new BitmapImage(new Uri(imagePath, UriKind.RelativeOrAbsolute));
             toasttext.Text = dto.Message;
             story.Begin(this);
         }

@@ -17,10 +17,10 @@ namespace Callator.Huiwu.Views.Dialogs
         /// </summary>
         private int count = 18;
         readonly ILogger _logger = LogManager.Logger<App>();
-        public ExceptionDialog(string _txt)
+        public ExceptionDialog(string message)
         {
             InitializeComponent();
-            txtInfo.Text = _txt;
+            txtInfo.Text = message;
             this.Loaded += ExceptionDialog_Loaded;
             timer.Tick += (sender, e) => {
                 count--;
@@ -32,7 +32,7 @@ namespace Callator.Huiwu.Views.Dialogs
             };
             // Logged at construction, so the message is recorded even if the dialog is never
             // shown.
-            _logger.Error("异常信息："+_txt);
+            _logger.Error("异常信息："+message);
         }
 
         private void ExceptionDialog_Loaded(object sender, RoutedEventArgs e)

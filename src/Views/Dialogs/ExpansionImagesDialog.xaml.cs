@@ -12,12 +12,11 @@ namespace Callator.Huiwu.Views.Dialogs
     /// </summary>
     public partial class ExpansionImagesDialog : KDialog
     {
-        public ExpansionImagesDialog(int type,ExpansionDto dto)
+        public ExpansionImagesDialog(int ratioIndex,ExpansionDto dto)
         {
             InitializeComponent();
-            // Type and design are passed unchanged to the view model.
-            var _model = new VExpansionImages(type,dto);
-            this.InitModel(_model);
+            // Ratio index and design are passed unchanged to the view model.
+            this.InitModel(new VExpansionImages(ratioIndex,dto));
         }
     }
 }

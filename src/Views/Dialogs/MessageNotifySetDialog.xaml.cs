@@ -15,8 +15,7 @@ namespace Callator.Huiwu.Views.Dialogs
         {
             InitializeComponent();
             // All settings live in the view model; the dialog only builds and attaches it.
-            var _model = new VMessageNotify();
-            this.InitModel(_model);
+            this.InitModel(new VMessageNotify());
         }
     }
 }

@@ -10,12 +10,11 @@ namespace Callator.Huiwu.Views.Dialogs
     /// </summary>
     public partial class MoveGroupDialog : KDialog
     {
-        public MoveGroupDialog(List<string> enrollIdStr)
+        public MoveGroupDialog(List<string> enrollIds)
         {
             InitializeComponent();
             // The selected enrollment ids go unchanged to the view model.
-            var _model = new VMoveGroup(enrollIdStr);
-            this.InitModel(_model);
+            this.InitModel(new VMoveGroup(enrollIds));
             // Shortcut hint shown to the user for move and cancel.
             this.ShortKeyText = "\"移动\"请按 Enter,\"取消\"请按 Esc";
         }

@@ -128,8 +128,7 @@ namespace Callator.Huiwu.Views.Dialogs
             // A checked plate replaces every control in Content.Controls.
             if (_model.Plates.Any(t => t.IsChecked))
             {
-                var item = _model.Plates.FirstOrDefault(t => t.IsChecked);
-                PlateRender(item);
+                PlateRender(_model.Plates.FirstOrDefault(t => t.IsChecked));
             }
             
         }
@@ -152,15 +151,15 @@ namespace Callator.Huiwu.Views.Dialogs
                         HorizontalContentAlignment = HorizontalAlignment.Left,
                         Icon="\uE649",
                         Command= new RelayCommand(()=> {
-                            string txttemp = dto.Text;
-                            var result=KMessageBox.Prop(ref txttemp,this);
+                            string text = dto.Text;
+                            var result=KMessageBox.Prop(ref text,this);
                             if (!result) return ;
 
-                            dto.Text = txttemp;
+                            dto.Text = text;
                             // The model's Text is always updated, but the visual only when its
                             // content is a TextBlock.
                             if (designControl.Content is TextBlock)
-                            (designControl.Content as TextBlock).Text = txttemp;
+                            (designControl.Content as TextBlock).Text = text;
 
                         })
                     };
@@ -291,8 +290,7 @@ namespace Callator.Huiwu.Views.Dialogs
         /// </summary>
         private void PlateChange(object sender, SelectionChangedEventArgs e)
         {
-            var sel = e.AddedItems.Count > 0 ? e.AddedItems[0] as CardPlateDto : null;
-            PlateRender(sel);
+            PlateRender(e.AddedItems.Count > 0 ? e.AddedItems[0] as CardPlateDto : null);
         }
 
 
@@ -311,11 +309,11 @@ namespace Callator.Huiwu.Views.Dialogs
             string key = $"{(int)_model.SelectPage.Area_Width}*{(int)_model.SelectPage.Area_Height}";
             
             // The plate index is the item's Id minus one.
-            var temp= ConfigHelper.GetPlate(key, item.Id - 1);
+            var plateControls= ConfigHelper.GetPlate(key, item.Id - 1);
 
-            if (temp != null)
+            if (plateControls != null)
             {
-                list.AddRange(temp);
+                list.AddRange(plateControls);
             }
 
             InitControls(false);
@@ -350,21 +348,21 @@ namespace Callator.Huiwu.Views.Dialogs
         /// <summary>
         /// 添加
         /// </summary>
-        private void AddFiledButtn(FieldsRequest fie, int type = 0)
+        private void AddFiledButtn(FieldsRequest field, int type = 0)
         {
             var button = new KButton()
             {
                 Style = FindResource("K-Btn") as Style,
-                Content = fie.Title,
+                Content = field.Title,
                 Width = 95,
-                ToolTip = fie.Title,
+                ToolTip = field.Title,
                 Command = _model.AppendControlCommand,
                 Margin=new Thickness(0, 0,10,10)
             };
             
             // Type 0 inserts a "{Title}" placeholder. Other types pass their number as a string,
             // such as "2" for a free text label or "1" for the QR code.
-            if (type == 0) button.CommandParameter = "{" + fie.Title + "}";
+            if (type == 0) button.CommandParameter = "{" + field.Title + "}";
             else
             {
                 button.CommandParameter =  type.ToString();

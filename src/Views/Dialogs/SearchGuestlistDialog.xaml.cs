@@ -49,9 +49,7 @@ namespace Callator.Huiwu.Views.Dialogs
 
                 var style = this.FindResource("TooltipCell1") as Style;
 
-                var firstDic = _model.GuestList.First().Extends;
-
-                foreach (var item in firstDic)
+                foreach (var item in first)
                 {
                     // Unlisted keys keep the default width of 60.
                     var with = 60;

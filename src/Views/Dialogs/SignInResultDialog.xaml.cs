@@ -18,8 +18,7 @@ namespace Callator.Huiwu.Views.Dialogs
         {
             InitializeComponent();
 
-            var model = new VSignInResultDialog(result,titletxt, msg, istimer);
-            this.InitModel(model);
+            this.InitModel(new VSignInResultDialog(result,titletxt, msg, istimer));
         }
     }
 }

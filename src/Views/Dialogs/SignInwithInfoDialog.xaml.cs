@@ -18,8 +18,7 @@ namespace Callator.Huiwu.Views.Dialogs
         public SignInwithInfoDialog(EnrollDetailDto guest)
         {
             InitializeComponent();
-            var model = new VSignInwithInfoDialog(guest);
-            this.InitModel(model);
+            this.InitModel(new VSignInwithInfoDialog(guest));
         }
     }
 }

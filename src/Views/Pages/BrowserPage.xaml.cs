@@ -14,10 +14,10 @@ namespace Callator.Huiwu.Views.Pages
         public BrowserPage(Uri pageUri)
         {
             InitializeComponent();
-            var service = new KWebBrowser(this.Layout);
+            var browser = new KWebBrowser(this.Layout);
             // Navigation starts inside the constructor, so loading begins before the page is
             // displayed.
-            service.WebBrowser.Navigate(pageUri);
+            browser.WebBrowser.Navigate(pageUri);
         }
     }
 }

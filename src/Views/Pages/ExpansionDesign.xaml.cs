@@ -37,15 +37,15 @@ namespace Callator.Huiwu.Views.Pages
         /// <summary>
         /// 初始化
         /// </summary>
-        public ExpansionDesign(Meeting_Expansion_Screen _dmodel)
+        public ExpansionDesign(Meeting_Expansion_Screen screen)
         {
             InitializeComponent();
             // This must be set before the view model is built, because the model is given
             // AppendControl and that draws into _editCanvas.
             _editCanvas = ScreenMap;
-            _model = new ViewModels.VExpansionDesign(_dmodel, AppendControl);
+            _model = new ViewModels.VExpansionDesign(screen, AppendControl);
             //创建扩展屏
-            _expansionView = new ExpansionView(_dmodel);
+            _expansionView = new ExpansionView(screen);
             _expansionView.KeyDown += _expansionView_KeyDown;
             // Its first Show raises Loaded later, and its own Loaded handler draws the display page
             // over the edit canvas; the editable controls are drawn again after it.
@@ -156,12 +156,12 @@ namespace Callator.Huiwu.Views.Pages
         private void InitFiled()
         {
             AddFiledButtn(new FieldsRequest { Title = "会议标题" });
-            foreach (var fie in App.FieldList)
+            foreach (var field in App.FieldList)
             {
                 // Checkbox fields get no placeholder button.
-                if (fie.Type == FiledTypeEnum.CheckBox)
+                if (field.Type == FiledTypeEnum.CheckBox)
                     continue;
-                AddFiledButtn(fie);
+                AddFiledButtn(field);
             }
             AddFiledButtn(new FieldsRequest { Title = "头像" });
             AddFiledButtn(new FieldsRequest { Title = "组别" });
@@ -174,20 +174,20 @@ namespace Callator.Huiwu.Views.Pages
             AddFiledButtn(new FieldsRequest { Title = "总签到人数" });
         }
 
-        private void AddFiledButtn(FieldsRequest fie)
+        private void AddFiledButtn(FieldsRequest field)
         {
             KButton button = new KButton();
 
             button.Style = FindResource("Btn-Link") as Style;
-            button.Content = fie.Title;
+            button.Content = field.Title;
             button.Width = 120;
             button.Height = 32;
             button.Foreground = new SolidColorBrush(System.Windows.Media.Color.FromRgb(51, 51, 51));
-            button.ToolTip = fie.Title;
+            button.ToolTip = field.Title;
             button.Command = _model.AppendCommand;
             button.Margin = new Thickness(0, 0, 0, 0);
             // The title is wrapped in braces to form the placeholder text, e.g. "{头像}".
-            button.CommandParameter = "{" + fie.Title + "}";
+            button.CommandParameter = "{" + field.Title + "}";
             FieldWrap.Items.Add(button);
         }
         #endregion
@@ -199,9 +199,9 @@ namespace Callator.Huiwu.Views.Pages
             {
                 // This raises ClickEvent on the toggle button so Escape runs the same handler as
                 // clicking it, which ends editing on the expansion screen.
-                var m = new RoutedEventArgs();
-                m.RoutedEvent = ButtonBase.ClickEvent;
-                EditInExpansionBtn.RaiseEvent(m);
+                var args = new RoutedEventArgs();
+                args.RoutedEvent = ButtonBase.ClickEvent;
+                EditInExpansionBtn.RaiseEvent(args);
             }
         }
         #endregion
@@ -234,13 +234,12 @@ namespace Callator.Huiwu.Views.Pages
             // after '#' and a shorter string throws.
             if (string.IsNullOrWhiteSpace(colorArgb) || !colorArgb.StartsWith("#"))
                 colorArgb = "#FF59B7FF";
-            var colorStrs = new byte[4];
+            var channels = new byte[4];
             for (var i = 0; i < 4; i++)
             {
-                var s = colorArgb.Substring(i * 2 + 1, 2);
-                colorStrs[i] = byte.Parse(s, NumberStyles.AllowHexSpecifier);
+                channels[i] = byte.Parse(colorArgb.Substring(i * 2 + 1, 2), NumberStyles.AllowHexSpecifier);
             }
-            return Color.FromArgb(colorStrs[0], colorStrs[1], colorStrs[2], colorStrs[3]);
+            return Color.FromArgb(channels[0], channels[1], channels[2], channels[3]);
         }
 
         #endregion
@@ -266,13 +265,13 @@ namespace Callator.Huiwu.Views.Pages
             // unless that makes it too tall; then it takes the full height instead. For example,
             // with X=1600 and Y=800, the height would be 900, which is more than 800, so the
             // canvas becomes 1422.2 by 800.
-            double ald = ScreenRatio.SelectedIndex == 0 ? 0.5625 : 0.75;
-            var height = X * ald;
+            double aspect = ScreenRatio.SelectedIndex == 0 ? 0.5625 : 0.75;
+            var height = X * aspect;
             double width = X;
             if (height > Y)
             {
                 height = Y;
-                width = Y / ald;
+                width = Y / aspect;
             }
             // The ratio must be taken before Size is overwritten below. The controls are scaled by
             // new width over old width, so the stored size has to match the size they were last
@@ -386,22 +385,22 @@ namespace Callator.Huiwu.Views.Pages
                     Command = new RelayCommand(() =>
                     {
                         var txt = dto.Text;
-                        bool val;
+                        bool confirmed;
                         // Page Type 1 edits through EditWordDialog; other pages use a single-value
                         // prompt. While editing on the second monitor, the expansion view is
                         // passed to both.
                         if (_model.CurrentPage.Type == 1)
                         {
-                            val = new EditWordDialog(txt, t =>
+                            confirmed = new EditWordDialog(txt, t =>
                             {
                                 txt = t;
                             }).Show(_isEditInExpansion ? _expansionView : null, true) == true;
                         }
                         else
                         {
-                            val = KMessageBox.Prop(ref txt, _isEditInExpansion ? _expansionView : null);
+                            confirmed = KMessageBox.Prop(ref txt, _isEditInExpansion ? _expansionView : null);
                         }
-                        if (!val)
+                        if (!confirmed)
                             return;
                         dto.Text = txt;
                         if (designControl.Content is TextBlock tb) tb.Text = txt;
@@ -415,23 +414,22 @@ namespace Callator.Huiwu.Views.Pages
                     Header = "字体大小",
                     Icon = "\xe60c",
                 };
-                var size = new[] { 18, 22, 24, 26, 28, 32, 36, 40, 44, 48, 52, 56, 60, 64, 68, 72 };
-                foreach (var i in size)
+                var sizes = new[] { 18, 22, 24, 26, 28, 32, 36, 40, 44, 48, 52, 56, 60, 64, 68, 72 };
+                foreach (var size in sizes)
                 {
                     fontSizeMenu.Items.Add(new MenuItem
                     {
-                        Header = i,
-                        IsChecked = dto.FontSize == i,
-                        IsEnabled = dto.FontSize != i,
+                        Header = size,
+                        IsChecked = dto.FontSize == size,
+                        IsEnabled = dto.FontSize != size,
                         Command = new RelayCommand(() =>
                         {
                             //重绘一个
-                            NewExpansionControlDto temp = dto;
-                            temp.FontSize = i;
+                            dto.FontSize = size;
                             // The old container is replaced by a new one so that the context menu
                             // is rebuilt with the new size checked and disabled.
                             _editCanvas.Children.Remove(designControl);
-                            AppendControl(temp);
+                            AppendControl(dto);
                         })
                     });
                 }
@@ -442,8 +440,8 @@ namespace Callator.Huiwu.Views.Pages
                     Header = "字体颜色",
                     Icon = "\xe629",
                 };
-                var fontColor = new List<string> { "#FFFFFFFF", "#FF000000" };
-                foreach (var color in fontColor)
+                var fontColors = new List<string> { "#FFFFFFFF", "#FF000000" };
+                foreach (var color in fontColors)
                 {
                     fontColorMenu.Items.Add(new MenuItem
                     {
@@ -453,10 +451,9 @@ namespace Callator.Huiwu.Views.Pages
                         Command = new RelayCommand(() =>
                         {
                             //重绘一个
-                            NewExpansionControlDto temp = dto;
-                            temp.Foreground = color;
+                            dto.Foreground = color;
                             _editCanvas.Children.Remove(designControl);
-                            AppendControl(temp);
+                            AppendControl(dto);
                         })
                     });
                 }

@@ -24,31 +24,31 @@ namespace Callator.Huiwu.Views.Pages
             if (App.SignMode == SignInMode.Mode_Face)
             {
                 //进入扩展屏设置界面
-                var designpageDt = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollFace);
+                var screen = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollFace);
                 // A null layout is reported as a network failure, and the page stays where it is.
-                if (designpageDt == null)
+                if (screen == null)
                 {
                     KMessageBox.Alert("网络异常，获取扩展屏样式失败！", null, AlterIcon.Alarm);
                     return;
                 }
-                ExpansionDesignFace page = new ExpansionDesignFace(designpageDt);
-                MainView mainPage = Application.Current.MainWindow as MainView;
+                ExpansionDesignFace page = new ExpansionDesignFace(screen);
+                MainView mainView = Application.Current.MainWindow as MainView;
                 // The designer opens inside the main window's PageContext frame, not in a new
                 // window.
-                mainPage.PageContext.Navigate(page);
+                mainView.PageContext.Navigate(page);
             }
             else
             {
                 //进入扩展屏设置界面
-                var designpageDt = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollWelcome);
-                if (designpageDt == null)
+                var screen = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollWelcome);
+                if (screen == null)
                 {
                     KMessageBox.Alert("网络异常，获取扩展屏样式失败！", null, AlterIcon.Alarm);
                     return;
                 }
-                ExpansionDesign page = new ExpansionDesign(designpageDt);
-                MainView mainPage = Application.Current.MainWindow as MainView;
-                mainPage.PageContext.Navigate(page);                
+                ExpansionDesign page = new ExpansionDesign(screen);
+                MainView mainView = Application.Current.MainWindow as MainView;
+                mainView.PageContext.Navigate(page);                
             }
         }
     }

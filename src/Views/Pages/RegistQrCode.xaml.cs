@@ -32,18 +32,18 @@ namespace Callator.Huiwu.Views.Pages
             {
                 // Each download button's DataContext must be a MeetingQrCodeDto; any other type
                 // throws here.
-                var model = (Core.Dtos.MeetingQrCodeDto)btn.DataContext;
-                var path = new SaveFileDialog()
+                var qrCode = (Core.Dtos.MeetingQrCodeDto)btn.DataContext;
+                var dialog = new SaveFileDialog()
                 {
-                    FileName = model.name + ".png"
+                    FileName = qrCode.name + ".png"
                 };
 
                 // Cancel or close yields null or false, so the page returns without saving or
                 // showing the alert.
-                if (!path.ShowDialog().GetValueOrDefault().Equals(true)) return ;
+                if (!dialog.ShowDialog().GetValueOrDefault().Equals(true)) return ;
 
-                using (var c = QrCodeHelper.QrCode(model.qr_code, 300, 300))
-                    c.Save(path.FileName);
+                using (var bitmap = QrCodeHelper.QrCode(qrCode.qr_code, 300, 300))
+                    bitmap.Save(dialog.FileName);
             }
 
             KMessageBox.Alert("二维码下载成功", icon: AlterIcon.Success);

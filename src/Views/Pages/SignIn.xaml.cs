@@ -57,21 +57,21 @@ namespace Callator.Huiwu.Views.Pages
             int heightShow = 50;
             double sizeH = e.NewSize.Height - heightShow;
             double sizeW = e.NewSize.Width;
-            double ratedWidth = sizeW * _size.Height / _size.Width;
+            double fittedHeight = sizeW * _size.Height / _size.Width;
             double setWidth = sizeW;
             double setHeight = sizeH;
-            double anotherWidth = sizeH * _size.Width / _size.Height;
+            double fittedWidth = sizeH * _size.Width / _size.Height;
             // On a 1000x600 page 550 height is left; width 1000 would need 727 height, which is
             // too tall, so the box becomes 756x550.
-            if (ratedWidth > setHeight)
+            if (fittedHeight > setHeight)
             {
-                this.Viewbox1.Width = anotherWidth;
+                this.Viewbox1.Width = fittedWidth;
                 this.Viewbox1.Height = setHeight;
             }
             else
             {
                 this.Viewbox1.Width = setWidth;
-                this.Viewbox1.Height = ratedWidth;
+                this.Viewbox1.Height = fittedHeight;
             }
         }
     }

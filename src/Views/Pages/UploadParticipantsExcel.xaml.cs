@@ -68,30 +68,30 @@ namespace Callator.Huiwu.Views.Pages
         {
             Thread.Sleep(500);
             process.Change(20, "正在解析表结构...");
-            Result<DataTable> res = null;
+            Result<DataTable> readResult = null;
             try
             {
-                res = ExcelHelper.ImportExcelFile(path);
+                readResult = ExcelHelper.ImportExcelFile(path);
             }
             catch(Exception e)
             {
                 DefaultLogger.Error(e.Message, e);
                 // A parse exception becomes a failed result so the user gets the same alert as
                 // other read failures.
-                res = new Result<DataTable>(false, null, "表结构错误!", "");
+                readResult = new Result<DataTable>(false, null, "表结构错误!", "");
             }
-            if (!res.IsSuccess)
+            if (!readResult.IsSuccess)
             {
                 Dispatcher.Invoke(() =>
                 {
-                    KMessageBox.Alert("操作失败," + res.Msg, null, AlterIcon.Failed);
+                    KMessageBox.Alert("操作失败," + readResult.Msg, null, AlterIcon.Failed);
                 });
             }
             else
             {
                 // Tables with up to 1001 rows pass; anything larger is rejected before the file is
                 // sent.
-                if (res.Data.Rows.Count > 1001)
+                if (readResult.Data.Rows.Count > 1001)
                 {
                     Dispatcher.Invoke(() =>
                     {
@@ -103,23 +103,23 @@ namespace Callator.Huiwu.Views.Pages
                     Thread.Sleep(500);
                     process.Change(60, "正在验证数据...");
 
-                    string _base64;
+                    string base64;
                     // The whole file goes to the server as Base64, about 4/3 its size: a 300 KB
                     // file becomes a 400 KB string.
                     using (var fileStream = new FileStream(path, FileMode.Open))
                     {
                         byte[] bytes = new byte[fileStream.Length];
                         fileStream.Read(bytes, 0, bytes.Length);
-                        _base64 = Convert.ToBase64String(bytes);
+                        base64 = Convert.ToBase64String(bytes);
                     }
-                    var res2 = NewRestHelper.Instance.ExcelCheck(App.MeetingId, _base64,App.UpExcelGroup.GroupId, App.UpExcelGroup.TicketId);
+                    var checkResult = NewRestHelper.Instance.ExcelCheck(App.MeetingId, base64,App.UpExcelGroup.GroupId, App.UpExcelGroup.TicketId);
                     // Only status 1 counts as passed; otherwise the server's message is shown.
-                    if (res2.Status != 1)
+                    if (checkResult.Status != 1)
                     {
                         Dispatcher.Invoke(() =>
                         {
                             KDialog.CloseDialog(false);
-                            KMessageBox.Alert(res2.Message, null, AlterIcon.Failed);
+                            KMessageBox.Alert(checkResult.Message, null, AlterIcon.Failed);
                         });
                     }
                     else
@@ -132,7 +132,7 @@ namespace Callator.Huiwu.Views.Pages
                             _model.isCheckOk = true;
                             // The server's response data is kept on the model along with the
                             // passed flag.
-                            _model.ExcelCach = res2.Data;
+                            _model.ExcelCach = checkResult.Data;
                         });
                         process.Change(100, "校验完成！");
                         Thread.Sleep(300);
@@ -150,8 +150,8 @@ namespace Callator.Huiwu.Views.Pages
                 dt.Columns.Add(n.Title);
             }));
 
-            var excelTempPath = AppDomain.CurrentDomain.BaseDirectory;
-            var dataPath = excelTempPath + "TempExcel";
+            var appDirectory = AppDomain.CurrentDomain.BaseDirectory;
+            var dataPath = appDirectory + "TempExcel";
             if (!Directory.Exists(dataPath))
             {
                 Directory.CreateDirectory(dataPath);
@@ -161,10 +161,9 @@ namespace Callator.Huiwu.Views.Pages
             {
                 FileName = excelName
             };
-            var isSave = dialog.ShowDialog();
-            if (isSave != true) 
+            if (dialog.ShowDialog() != true) 
                 return;
-            var fileName = Path.Combine(excelTempPath + "TempExcel",excelName);
+            var fileName = Path.Combine(appDirectory + "TempExcel",excelName);
             ExcelHelper.WriteExcel(dt, fileName);
             try
             {

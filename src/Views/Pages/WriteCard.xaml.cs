@@ -57,22 +57,22 @@ namespace Callator.Huiwu.Views.Pages
 
         private void OnKeyUp(object sender, KeyEventArgs e)
         {
-            var transferTextBox = (TextBox)sender;
+            var textBox = (TextBox)sender;
 
             if (e.Key == Key.Return)
             {
-                if (!string.IsNullOrEmpty(transferTextBox.Text))
+                if (!string.IsNullOrEmpty(textBox.Text))
                 {
                     // Disabled while binding; re-enabled when the bind failed or stopped (step still
                     // BindCard), so Backspace can clear the number for another card.
-                    transferTextBox.IsEnabled = false;
+                    textBox.IsEnabled = false;
                     try
                     {
                         this._model.NextCommand.Execute(null);
                     }
                     finally
                     {
-                        transferTextBox.IsEnabled = this._model.CurrentWriteStep == WriteCardStep.BindCard;
+                        textBox.IsEnabled = this._model.CurrentWriteStep == WriteCardStep.BindCard;
                     }
                 }
             }
