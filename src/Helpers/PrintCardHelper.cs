@@ -71,16 +71,16 @@ namespace Callator.Huiwu.Core.Helper
                     {
                         var dialog = new System.Windows.Forms.SaveFileDialog { Filter = "图片文件(*.png)|*.png", FileName = content.Name };
                         if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
-                            return new PrintResult { Code = PrintCodeEnum.Cancel };
+                            return new PrintResult { Code = PrintCodeEnum.已取消 };
                         File.WriteAllBytes(dialog.FileName, Convert.FromBase64String(PrintHelper.CanvasBase64(visual, content.PageSize)));
-                        return new PrintResult { Code = PrintCodeEnum.Success };
+                        return new PrintResult { Code = PrintCodeEnum.打印成功 };
                     }
                     var print = PrintHelper.Dialog;
                     if (print.ShowDialog() != true)
-                        return new PrintResult { Code = PrintCodeEnum.Cancel };
+                        return new PrintResult { Code = PrintCodeEnum.已取消 };
                     print.PrintTicket.PageMediaSize = new PageMediaSize(content.PageSize.Width, content.PageSize.Height);
                     print.PrintVisual(visual, "参会证");
-                    return new PrintResult { Code = PrintCodeEnum.Success };
+                    return new PrintResult { Code = PrintCodeEnum.打印成功 };
                 }
                 catch (Exception ex)
                 {

@@ -80,13 +80,13 @@ namespace Callator.Huiwu.ViewModels
                         App.SignMode=SignInMode.Normal;
                         break;
                     case "2":
-                        App.SignMode = SignInMode.Experiential;
+                        App.SignMode = SignInMode.Rfid;
                         break;
                     case "3":
-                        App.SignMode = SignInMode.All;
+                        App.SignMode = SignInMode.Face;
                         break;
                     case "4":
-                        App.SignMode = SignInMode.Export;
+                        App.SignMode = SignInMode.IdCard;
                         break;
                     default:
                         App.SignMode = SignInMode.Normal;

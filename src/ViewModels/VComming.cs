@@ -82,9 +82,9 @@ namespace Callator.Huiwu.ViewModels
                 {
                     //将用户id保存在本地
                     var key = "manual_opening_" + App.MeetingId;
-                    var userIds = BaseService<GlobalDataService>.Instance.Query<List<string>>(key) ?? new List<string>();
-                    userIds.Add(App.UserId);
-                    BaseService<GlobalDataService>.Instance.InsertOrUpdate(key, userIds);
+                    var res = BaseService<GlobalDataService>.Instance.Query<List<string>>(key) ?? new List<string>();
+                    res.Add(App.UserId);
+                    BaseService<GlobalDataService>.Instance.InsertOrUpdate(key, res);
 
                     if (!_isface)
                     {

@@ -188,7 +188,7 @@ namespace Callator.Huiwu.ViewModels
             var menus = ConfigHelper.ReadList<MenuDto>("menus");
 
             // Face mode hides menu 1; other modes hide 2 and 3. Menu 4 exists only in RFID mode.
-            if (App.SignMode != SignInMode.FaceRecognition)
+            if (App.SignMode != SignInMode.Face)
             {
                 menus = menus.Where(m => m.Id != 2 && m.Id != 3).ToList();
             }
@@ -197,7 +197,7 @@ namespace Callator.Huiwu.ViewModels
                 menus = menus.Where(m => m.Id != 1).ToList();
             }
 
-            if (App.SignMode != SignInMode.RfidReader) menus = menus.Where(m => m.Id != 4).ToList();
+            if (App.SignMode != SignInMode.Rfid) menus = menus.Where(m => m.Id != 4).ToList();
 
             // Keeps items whose Permissions is at least the role number. Role 1 sees items with
             // permission 1, 2 and up; role 2 loses items with permission 1.
@@ -230,7 +230,7 @@ namespace Callator.Huiwu.ViewModels
 
         private void CheckSystem()
         {
-            if(App.SignMode == SignInMode.FaceRecognition)
+            if(App.SignMode == SignInMode.Face)
             {
                 // A bundled image is run through the SDK only to test that it loads.
                 var result = AFDHelper.DetectFace(System.Environment.CurrentDirectory + "\\Contents\\Images\\暂无头像.png", App.Face_APPID, App.Face_FDKKEY);

@@ -220,11 +220,11 @@ namespace Callator.Huiwu.ViewModels
                     MeetingTitle = "会议标题",
                 };
                 var result = PrintCardHelper.PrintSignCard(dto, DesignDto, savePicture);
-                if (result.Code == PrintCodeEnum.Success)
+                if (result.Code == PrintCodeEnum.打印成功)
                 {
                     KMessageBox.Alert("打印成功！", null, AlterIcon.Success);
                 }
-                else if (result.Code == PrintCodeEnum.Cancel)
+                else if (result.Code == PrintCodeEnum.已取消)
                 {
                     // A cancelled print is reported as a failure; any other non-success code opens
                     // the exception dialog with the code's name.

@@ -210,7 +210,7 @@ namespace Callator.Huiwu.ViewModels
                 }
             };
 
-            if (App.SignMode != SignInMode.RFID_BindCard)
+            if (App.SignMode != SignInMode.Rfid)
             {
                 IsShowBindCard = Visibility.Collapsed;
             }
@@ -321,7 +321,7 @@ namespace Callator.Huiwu.ViewModels
             BindCardCommand = new RelayCommand<EnrollShowDto>(dto =>
             {
                 if (dto == null) return;
-                if (App.SignMode != SignInMode.RFID_BindCard)
+                if (App.SignMode != SignInMode.Rfid)
                 {
                     KMessageBox.Alert("制证功能只支持RFID签到，该签到模式不支持此功能！", null, AlterIcon.Alarm);
                     return;
@@ -351,7 +351,7 @@ namespace Callator.Huiwu.ViewModels
             // A reload may have replaced the page list since the row was shown; then the record is fetched.
             var enroll = enrollData?.FirstOrDefault(n => n.Id.ToString() == dto.id) ?? NewRestHelper.Instance.GetEnrolById(dto.id);
             PrintResult res = PrintCardHelper.PrintLabel(enroll, App.FieldList);
-            if (res.Code == PrintCodeEnum.Success)
+            if (res.Code == PrintCodeEnum.打印成功)
             {
                 NewRestHelper.Instance.UpdatePrintStatus(dto.id);
                 dto.print_state++;
@@ -363,7 +363,7 @@ namespace Callator.Huiwu.ViewModels
                 };
                 MessengerInstance.Notify<ToastMessage, VMain>(msg, "showtoast");
             }
-            else if (res.Code == PrintCodeEnum.Cancel)
+            else if (res.Code == PrintCodeEnum.已取消)
             {
                 KMessageBox.Alert("打印操作被取消!", null, AlterIcon.Alarm);
             }
@@ -491,7 +491,7 @@ namespace Callator.Huiwu.ViewModels
             }
             UiInvoke(() =>
             {
-                Total = res.RowCount;
+                Total = res.Count;
                 HasData = list.Any();
                 EnrollShowData.Clear();
                 // Dynamic columns are inserted after the first seven columns of the grid, in

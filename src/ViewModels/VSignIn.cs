@@ -417,7 +417,7 @@ namespace Callator.Huiwu.ViewModels
         {
             switch (App.SignMode)
             {
-                case SignInMode.Check:
+                case SignInMode.Normal:
                     this.SigninModeTex = "审核签到";
                     this.HeaderColor1 = "#91b0f3";
                     this.HeaderColor2 = "#c3f1fa";
@@ -433,7 +433,7 @@ namespace Callator.Huiwu.ViewModels
                     this.HeaderOpacity = 1;
                     this.IsShowDeviceIcon = Visibility.Visible;
                     break;
-                case SignInMode.IeCard:
+                case SignInMode.IdCard:
                     this.SigninModeTex = "身份证签到";
                     this.HeaderColor1 = "#2600C3F8";
                     this.HeaderColor2 = "#263FF6C8";
@@ -449,7 +449,7 @@ namespace Callator.Huiwu.ViewModels
         /// </summary>
         private void InitCardReader()
         {
-            if (App.SignMode == SignInMode.IeCard)
+            if (App.SignMode == SignInMode.IdCard)
             {
                 _cardreader = IDCardReader.Instance;
             }
@@ -493,7 +493,7 @@ namespace Callator.Huiwu.ViewModels
                 {
                     string uri = "/Contents/Icons/device_on2.png";
                     this.DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + uri, UriKind.Absolute));
-                    if (App.SignMode == SignInMode.IeCard)
+                    if (App.SignMode == SignInMode.IdCard)
                         this.DeviceToolTip = "身份证读卡器已连接";
                     else
                     if (App.SignMode == SignInMode.Rfid)
@@ -503,7 +503,7 @@ namespace Callator.Huiwu.ViewModels
                 {
                     string uri = "/Contents/Icons/device_off1.png";
                     this.DeviceIcon = new BitmapImage(new Uri("pack://application:,,," + uri, UriKind.Absolute));
-                    if (App.SignMode == SignInMode.IeCard)
+                    if (App.SignMode == SignInMode.IdCard)
                         this.DeviceToolTip = "身份证读卡器未连接";
                     else
                     if (App.SignMode == SignInMode.Rfid)
@@ -814,7 +814,7 @@ namespace Callator.Huiwu.ViewModels
             if (IsAutoPrint)
             {
                 var printResult = PrintCardHelper.PrintLabel(dto, App.FieldList);
-                if (printResult.Code == PrintCodeEnum.Success)
+                if (printResult.Code == PrintCodeEnum.打印成功)
                 {
                     NewRestHelper.Instance.UpdatePrintStatus(dto.Id.ToString());
                     // Mirrors locally the print count just reported to the server.
@@ -822,7 +822,7 @@ namespace Callator.Huiwu.ViewModels
                 }
                 else
                 {
-                    if (printResult.Code == PrintCodeEnum.Cancel)
+                    if (printResult.Code == PrintCodeEnum.已取消)
                     {
                         new SignInResultDialog(SignResult.Fail, "签到失败", "打印参会证被取消，取消签到！", true).Show(null, isModel: true);
                         this.Keyword = String.Empty;
@@ -909,12 +909,12 @@ namespace Callator.Huiwu.ViewModels
             var enrollValues = EnrollShowColsHelper.GetEnrollKeyValue(dto);
 
             var userinfo = new Dictionary<string, string>();
-            // One entry per non-expand field, keyed by the lower-cased title and looked up by
+            // One entry per non-checkbox field, keyed by the lower-cased title and looked up by
             // lower-cased NameEn; a missing value becomes "". Two titles differing only by case
             // would make Add throw.
             foreach (var field in App.FieldList)
             {
-                if (field.Type == FiledTypeEnum.Expand)
+                if (field.Type == FiledTypeEnum.CheckBox)
                 {
                     continue;
                 }
@@ -982,8 +982,8 @@ namespace Callator.Huiwu.ViewModels
             if (newdata.IsSuccess)
             {
                 // The five newest check-ins are numbered down from the server's total row count.
-                // With RowCount 42, they get Order 42, 41, 40, 39 and 38, newest first.
-                var count = newdata.RowCount;
+                // With Count 42, they get Order 42, 41, 40, 39 and 38, newest first.
+                var count = newdata.Count;
                 var res = newdata.Data.OrderByDescending(m => m.SignInTime).Take(5).ToList();
                 foreach (var guest in res)
                 {

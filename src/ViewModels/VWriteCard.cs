@@ -154,7 +154,7 @@ namespace Callator.Huiwu.ViewModels
             if (IsPrint)
             {
                 var result = PrintCardHelper.PrintLabel(CurrentGuest, App.FieldList);
-                if (result.Code == PrintCodeEnum.Success)
+                if (result.Code == PrintCodeEnum.打印成功)
                 {
                     // Print status is reported right after printing, before the bind call, so it
                     // is already sent if EnrollWriteRfid then fails.
@@ -162,7 +162,7 @@ namespace Callator.Huiwu.ViewModels
                 }
                 else
                 {
-                    if(result.Code == PrintCodeEnum.PrintCanceled)
+                    if(result.Code == PrintCodeEnum.已取消)
                     {
                         KMessageBox.Alert("打印操作被取消，制证操作取消！", null, AlterIcon.Failed);
                         return;

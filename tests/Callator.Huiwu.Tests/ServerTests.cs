@@ -74,7 +74,7 @@ namespace Callator.Huiwu.Tests
             {
                 MeetingId = M, SignStatus = 0, PrintStatus = -1, CardBindStatus = -1, Audit_Status = 2, PageIndex = 2, PageSize = 2
             });
-            Assert.Equal(5, page.RowCount);
+            Assert.Equal(5, page.Count);
             Assert.Equal(new[] { "陈静", "赵磊" }, page.Data.Select(e => e.User_Name));
         }
 

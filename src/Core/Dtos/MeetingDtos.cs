@@ -76,18 +76,14 @@ namespace Callator.Huiwu.Core.Dtos
     }
 
     /// <summary>
-    /// 表单字段类型；别名值相同：Expand = CheckBox = 多选按钮，Image = IDImage = Picture
+    /// 表单字段类型；CheckBox = 多选按钮
     /// </summary>
     public enum FiledTypeEnum
     {
         Text = 0,
         Textarea = 1,
-        Expand = 2,
-        CheckBox = Expand,
-        多选按钮 = Expand,
-        Image = 3,
-        IDImage = Image,
-        Picture = Image
+        CheckBox = 2,
+        Image = 3
     }
 
     /// <summary>

@@ -1,16 +1,12 @@
 namespace Callator.Huiwu.Core.Dtos
 {
     /// <summary>
-    /// 打印结果码；名称即提示文字(Code.ToString() 显示给用户)。别名值相同：成功 = 0，取消 = -1
+    /// 打印结果码；名称即提示文字(Code.ToString() 显示给用户)
     /// </summary>
     public enum PrintCodeEnum
     {
         打印成功 = 0,
-        Success = 打印成功,
-        OK = 打印成功,
         已取消 = -1,
-        Cancel = 已取消,
-        PrintCanceled = 已取消,
         打印失败 = 1
     }
 

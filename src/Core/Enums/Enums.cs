@@ -1,36 +1,14 @@
 namespace Callator.Huiwu.Core.Enums
 {
     /// <summary>
-    /// 签到模式：活动列表只设四个值(代码 "1"-"4"，(int) 即发给服务器的 type)，其余名称为别名，值相同：
-    /// 1 Normal       普通签到 — 手工/审核/二维码：Check, Qrcode, Poster
-    /// 2 Experiential RFID 签到 — Rfid, RfidReader, RFID_BindCard, Biding, Department, CrossStation
-    /// 3 All          人脸签到 — Face, FaceMode, FaceRecognition, Mode_Face
-    /// 4 Export       身份证签到 — IdCard, IeCard
+    /// 签到模式：活动列表的代码 "1"-"4"，(int) 即发给服务器的 type
     /// </summary>
     public enum SignInMode
     {
         Normal = 1,
-        Check = Normal,
-        Qrcode = Normal,
-        Poster = Normal,
-
-        Experiential = 2,
-        Rfid = Experiential,
-        RfidReader = Experiential,
-        RFID_BindCard = Experiential,
-        Biding = Experiential,
-        Department = Experiential,
-        CrossStation = Experiential,
-
-        All = 3,
-        Face = All,
-        FaceMode = All,
-        FaceRecognition = All,
-        Mode_Face = All,
-
-        Export = 4,
-        IdCard = Export,
-        IeCard = Export
+        Rfid = 2,
+        Face = 3,
+        IdCard = 4
     }
 
     /// <summary>

@@ -15,11 +15,10 @@ namespace Callator.Huiwu.Core.Helper
         public T Data { get; set; }
     }
 
-    /// <summary>带总数的结果：Count（RowCount）= 满足条件的总行数</summary>
+    /// <summary>带总数的结果：Count = 满足条件的总行数</summary>
     public class HttpResultWithCount<T> : HttpResult<T>
     {
         public int Count { get; set; }
-        public int RowCount => Count;
     }
 
     /// <summary>请求超时</summary>

@@ -147,7 +147,7 @@ namespace Callator.Huiwu.Core.Helper
         /// <summary>打印次数加 1</summary>
         public HttpResult UpdatePrintStatus(string enrollId) => Call("UpdatePrintStatus", new { enrollId });
 
-        /// <summary>本签到点最近签到的来宾 (RowCount = 签到总数)</summary>
+        /// <summary>本签到点最近签到的来宾 (Count = 签到总数)</summary>
         public HttpResultWithCount<List<SignerEnrollRightDto>> GetSignedPageList(string userId, string meetingId, int roleType, string signerDropId)
         {
             var result = Post<HttpResultWithCount<List<SignerEnrollRightDto>>>("GetSignedPageList", new { userId, meetingId, roleType, signerDropId });

@@ -673,7 +673,7 @@ namespace Callator.Huiwu.Face.ViewModels
             if(IsPrint)
             {
                 var result = PrintCardHelper.PrintLabel(CurrentEnroll, App.FieldList);
-                if (result.Code == PrintCodeEnum.OK)
+                if (result.Code == PrintCodeEnum.打印成功)
                 {
                     NewRestHelper.Instance.UpdatePrintStatus(CurrentEnroll.Id.ToString());
                 }

@@ -175,7 +175,7 @@ namespace Callator.Huiwu.Face.ViewModels
                 // get "". Titles must be unique ignoring case, or Add throws.
                 foreach (var item in App.FieldList)
                 {
-                    if (item.Type == FiledTypeEnum.多选按钮)
+                    if (item.Type == FiledTypeEnum.CheckBox)
                         continue;
                     if (initkvs.Keys.Contains(item.NameEn.ToLower()))
                     {

@@ -643,8 +643,8 @@ namespace Callator.Huiwu.Face.Views
             AddFiledButtn(new FieldsRequest { Title = "会议标题" });
             foreach (var m in App.FieldList)
             {
-                // Picture fields are not offered as text placeholders.
-                if (m.Type == FiledTypeEnum.Picture) continue;
+                // Image fields are not offered as text placeholders.
+                if (m.Type == FiledTypeEnum.Image) continue;
                 AddFiledButtn(m);
             }
 

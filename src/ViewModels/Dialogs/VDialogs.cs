@@ -498,7 +498,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             // be found relative to it.
             var pic = System.Environment.CurrentDirectory + "\\Contents\\Images\\暂无头像.png";
             this.EnrollDto.HeadImage64 = Core.Helper.ImageHelper.Base64(pic);
-            if (App.SignMode == SignInMode.FaceMode)
+            if (App.SignMode == SignInMode.Face)
                 this.IsFaceMode = Visibility.Visible;
             else
             {
@@ -683,7 +683,7 @@ namespace Callator.Huiwu.ViewModels.Dialogs
 
             // addResult starts as an empty HttpResult and is filled by whichever branch runs.
             var addResult = new HttpResult();
-            if (App.SignMode == SignInMode.FaceMode)
+            if (App.SignMode == SignInMode.Face)
             {
                 paras.head = this.EnrollDto.HeadImage64;
                 // addResult is read right after Show, so Show must return only after this action has

@@ -30,11 +30,11 @@ namespace Callator.Huiwu.ViewModels.Dialogs
             // whether the ID card is checked on save.
             AddItem = App.AttachItems;
 
-            // The bind-status area is shown only in Department mode, and the QR code only in
-            // Poster and Face modes.
-            if (App.SignMode != Core.Enums.SignInMode.Department)
+            // The bind-status area is shown only in Rfid mode, and the QR code only in
+            // Normal and Face modes.
+            if (App.SignMode != Core.Enums.SignInMode.Rfid)
                 IsShowBindSt = System.Windows.Visibility.Collapsed;
-            if (App.SignMode != Core.Enums.SignInMode.Poster && App.SignMode != Core.Enums.SignInMode.Face)
+            if (App.SignMode != Core.Enums.SignInMode.Normal && App.SignMode != Core.Enums.SignInMode.Face)
                 IsShowQr = System.Windows.Visibility.Collapsed;
 
             var enrollInfo = NewRestHelper.Instance.GetEnrolById(enrollId);

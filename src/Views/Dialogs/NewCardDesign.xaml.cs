@@ -321,7 +321,7 @@ namespace Callator.Huiwu.Views.Dialogs
         }
 
         /// <summary>
-        /// Buttons appear in this order. Image fields of type IDImage are skipped, and "票种" is
+        /// Buttons appear in this order. Image fields are skipped, and "票种" is
         /// offered only when tickets are sold.
         /// </summary>
         private void InitFiled()
@@ -332,7 +332,7 @@ namespace Callator.Huiwu.Views.Dialogs
 
             foreach (var item in App.FieldList)
             {
-                if (item.Type == FiledTypeEnum.IDImage) continue;
+                if (item.Type == FiledTypeEnum.Image) continue;
                 AddFiledButtn(item);
             }
             AddFiledButtn(new FieldsRequest() { Title = "组别" }, 0);

@@ -69,7 +69,7 @@ namespace Callator.Huiwu.Views.Dialogs
                     if (item.Key == "票种"&& !App.AttachItems.Is_SaleTicket) continue;
                     if (item.Key == "身份证号"&& !App.AttachItems.Is_Identity) continue;
 
-                    if (item.Key =="是否制证"&&App.SignMode!=SignInMode.CrossStation) continue;
+                    if (item.Key =="是否制证"&&App.SignMode!=SignInMode.Rfid) continue;
                     var col = new DataGridTextColumn
                     {
                         Header = item.Key,

@@ -21,7 +21,7 @@ namespace Callator.Huiwu.Views.Pages
         {
             // Face sign-in mode opens the face designer with the EnrollFace layout; every other
             // mode opens the welcome designer with EnrollWelcome.
-            if (App.SignMode == SignInMode.Mode_Face)
+            if (App.SignMode == SignInMode.Face)
             {
                 //进入扩展屏设置界面
                 var screen = ExpansionRequestHelper.GetExpansion(App.MeetingId, (int)ExpansionScreenType.EnrollFace);

@@ -64,19 +64,19 @@ namespace Callator.Huiwu.Views.Pages
                 GridColIDCard.Visibility = Visibility.Collapsed;
             }
 
-            if (App.SignMode != SignInMode.Mode_Face)
+            if (App.SignMode != SignInMode.Face)
             {
                 GridColFace.Visibility = Visibility.Collapsed;
             }
 
-            if (App.SignMode != SignInMode.Biding)
+            if (App.SignMode != SignInMode.Rfid)
             {
                 GridColBindSt.Visibility = Visibility.Collapsed;
                 // Without the bind-status column, the button column gets a minimum width of 110.
                 this.GridColBtns.MinWidth = 110;
             }
 
-            if (App.SignMode != SignInMode.Qrcode)
+            if (App.SignMode != SignInMode.Normal)
                 this.GridColQr.Visibility = Visibility.Collapsed;
 
             if (!App.AttachItems.Is_SaleTicket)
