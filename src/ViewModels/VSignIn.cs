@@ -938,7 +938,7 @@ namespace Callator.Huiwu.ViewModels
                 SignedCount = totoalnumber,
                 Seat_Num = dto.Seat_Num,
                 Group_Name = dto.Group_Name,
-                Ticket_Id = dto.Ticket_Product_Name,
+                Ticket_Name = dto.Ticket_Product_Name,
                 Extends = userinfo,
                 HeadImage64 = dto.HeadImage64,
             }, null);

@@ -167,7 +167,7 @@ namespace Callator.Huiwu.Views
                                .Replace("{座位号}", _userDto.Seat_Num)
                                .Replace("{会议标题}", App.Meeting.Meeting_Name)
                                .Replace("{组别}",_userDto.Group_Name)
-                               .Replace("{票种}", _userDto.Ticket_Id);
+                               .Replace("{票种}", _userDto.Ticket_Name);
                     foreach (var ext in _userDto.Extends)
                     {
                         // Keys are lower-cased titles, so the placeholder is matched ignoring case.

@@ -71,7 +71,7 @@ namespace Callator.Huiwu.Tests
             // One fixed key, so reruns overwrite it instead of adding keys to the user's store; a fresh value each run.
             var key = "test_readback";
             var value = new List<string> { "u1", Guid.NewGuid().ToString() };
-            BaseService<GlobalDataService>.Instance.InsertOrUpdate(key, value);
+            GlobalDataService.Instance.InsertOrUpdate(key, value);
 
             Assert.Equal(value, new GlobalDataService().Query<List<string>>(key));
             Assert.Null(GlobalDataService.Instance.Query<List<string>>(key + "_absent"));

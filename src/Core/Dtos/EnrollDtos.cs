@@ -243,7 +243,7 @@ namespace Callator.Huiwu.Core.Dtos
     }
 
     /// <summary>
-    /// 扩展屏显示的签到嘉宾；Ticket_Id 存票种名称
+    /// 扩展屏显示的签到嘉宾
     /// </summary>
     public class ExpansionUserDto
     {
@@ -252,7 +252,7 @@ namespace Callator.Huiwu.Core.Dtos
         public string Post { get; set; }
         public string Seat_Num { get; set; }
         public string Group_Name { get; set; }
-        public string Ticket_Id { get; set; }
+        public string Ticket_Name { get; set; }
         public int? SignPosition { get; set; }
         public int? SignedCount { get; set; }
         public Dictionary<string, string> Extends { get; set; }

@@ -11,9 +11,6 @@ namespace Callator.Huiwu.Core.Messaging
         void Register<TMessage>(object recipient, Action<TMessage> action, string token = null);
 
         /// <summary>注册无消息的处理</summary>
-        void Register(object recipient, Action action, string token);
-
-        /// <summary>注册无消息的处理(接收者类型写明)</summary>
         void Register<TRecipient>(TRecipient recipient, Action action, string token);
 
         /// <summary>把消息发给 TTarget 类型的接收者在 token 下注册的 Action&lt;TMessage&gt;</summary>

@@ -25,8 +25,6 @@ namespace Callator.Huiwu.Core.Messaging
 
         public void Register<TMessage>(object recipient, Action<TMessage> action, string token = null) => Add(recipient, action, token);
 
-        public void Register(object recipient, Action action, string token) => Add(recipient, action, token);
-
         public void Register<TRecipient>(TRecipient recipient, Action action, string token) => Add(recipient, action, token);
 
         public void Notify<TMessage, TTarget>(TMessage message, string token)

@@ -193,7 +193,7 @@ namespace Callator.Huiwu.Face.ViewModels
                     Post = CurrentEnroll.Position,
                     Seat_Num = CurrentEnroll.Seat_Num,
                     Group_Name = CurrentEnroll.Group_Name,
-                    Ticket_Id = CurrentEnroll.Ticket_Product_Name,
+                    Ticket_Name = CurrentEnroll.Ticket_Product_Name,
                     HeadImage64 = CurrentEnroll.HeadImage64,
                     SignedCount = this._signnoinfo?.TotalNumber,
                     SignPosition = this._signnoinfo?.Number,

@@ -187,7 +187,7 @@ namespace Callator.Huiwu.Face.Views
                 values["总签到人数"] = Convert.ToString(user.SignedCount);
                 values["座位号"] = user.Seat_Num;
                 values["组别"] = user.Group_Name;
-                values["票种"] = user.Ticket_Id;
+                values["票种"] = user.Ticket_Name;
             }
             return Regex.Replace(text ?? "", @"\{([^{}]*)\}", m => values.TryGetValue(m.Groups[1].Value, out var value) ? value ?? "" : "");
         }
