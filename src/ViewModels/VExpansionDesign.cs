@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;

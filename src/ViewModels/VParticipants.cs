@@ -1,3 +1,5 @@
+using GalaSoft.MvvmLight;
+using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Common;
 using Callator.Huiwu.Controls;

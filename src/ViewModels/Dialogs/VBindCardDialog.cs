@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Commands;
 using Callator.Huiwu.Controls;
 using Callator.Huiwu.Core.CardReader;

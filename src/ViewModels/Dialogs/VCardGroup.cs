@@ -1,3 +1,4 @@
+using GalaSoft.MvvmLight.Messaging;
 using Callator.Huiwu.Core.Dtos.Design;
 using Callator.Huiwu.Core.Helper;
 using Callator.Huiwu.Core.Models.Entities;

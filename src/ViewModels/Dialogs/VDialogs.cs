@@ -1,6 +1,7 @@
 namespace Callator.Huiwu.ViewModels.Dialogs
 {
     using Commands;
+    using GalaSoft.MvvmLight.Messaging;
     using Common;
     using Controls;
     using Core;
